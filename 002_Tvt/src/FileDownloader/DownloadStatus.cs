@@ -1,0 +1,15 @@
+using System;
+
+namespace Tvt.FileDownloader
+{
+    /// <summary>
+    /// Serializable so the status can cross process or persistence boundaries.
+    /// </summary>
+    [Serializable]
+    public enum DownloadStatus
+    {
+        Downloaded,
+        Failed,
+        AlreadyDownloaded
+    }
+}
