@@ -1,0 +1,9 @@
+namespace Tvt.ConnectionSettings
+{
+    /// <summary>
+    /// The settings of one connection, as IConnectionSettings returns them.
+    /// </summary>
+    public class ConnectionSettingsBean
+    {
+    }
+}
