@@ -13,7 +13,7 @@ namespace ConfigScheduledTask
 		/// directory is joined to file names with no separator, so the stored value must end with a
 		/// backslash.
 		/// </summary>
-		private static string TVSUInsallDir = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Lenovo\\System Update").GetValue("InstallationDir").ToString();
+		private static string TVSUInsallDir = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Evritra\\System Update").GetValue("InstallationDir").ToString();
 
 		private static string XMLPath = TVSUInsallDir + "TVSUUpdateTask.xml";
 

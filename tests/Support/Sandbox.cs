@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace Tests.Support
+{
+    /// <summary>
+    /// A temporary folder with its own Mono registry, task store and certificate stores, in which the
+    /// built programs and the stand-ins of stubs/ run as processes.
+    /// </summary>
+    internal sealed class Sandbox : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "tvsu-" + Guid.NewGuid().ToString("N"));
+        public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
+
+        public Sandbox()
+        {
+            Directory.CreateDirectory(Dir);
+            Env["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry");
+            Env["SCHTASKS_STORE"] = Path.Combine(Dir, "store");
+            Env["XDG_CONFIG_HOME"] = Path.Combine(Dir, "config");
+            Env["ALLUSERSPROFILE"] = Path.Combine(Dir, "programdata");
+            Env["PATH"] = Path.Combine(Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
+        }
+
+        public string InstallDir { get { return Path.Combine(Dir, "install") + "/"; } }
+
+        public string Path2(params string[] parts)
+        {
+            return Path.Combine(new[] { Dir }.Concat(parts).ToArray());
+        }
+
+        /// <summary>Lays out the install folder with stubs/install.sh.</summary>
+        public Sandbox Install()
+        {
+            Check(Run(Path.Combine(Root, "stubs", "install.sh"), InstallDir));
+            return this;
+        }
+
+        public int Run(string file, params string[] args)
+        {
+            string output;
+            return Run(out output, file, args);
+        }
+
+        public int Run(out string output, string file, params string[] args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(file, string.Join(" ", args.Select(a => "\"" + a + "\"")));
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            info.WorkingDirectory = Dir;
+            foreach (KeyValuePair<string, string> pair in Env)
+            {
+                info.EnvironmentVariables[pair.Key] = pair.Value;
+            }
+            using (Process process = Process.Start(info))
+            {
+                string error = process.StandardError.ReadToEndAsync().Result;
+                output = process.StandardOutput.ReadToEnd() + error;
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        /// <summary>Signs a file with a test certificate that this sandbox's Mono trusts.</summary>
+        public void SignTrusted(string file)
+        {
+            string cer = Path2("test.cer"), pvk = Path2("test.pvk"), spc = Path2("test.spc");
+            Check(Run("makecert", "-r", "-n", "CN=Tvsu Test Signer", "-sv", pvk, cer));
+            Check(Run("cert2spc", cer, spc));
+            Check(Run("signcode", "-spc", spc, "-v", pvk, file));
+            Check(Run("certmgr", "-add", "-c", "Trust", cer));
+        }
+
+        private static void Check(int code)
+        {
+            if (code != 0) throw new InvalidOperationException("a sandbox command failed with " + code);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+
+        private static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Tvsu.sln"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return dir;
+        }
+    }
+}
