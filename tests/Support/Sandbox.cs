@@ -77,6 +77,19 @@ namespace Tests.Support
             Check(Run("certmgr", "-add", "-c", "Trust", cer));
         }
 
+        /// <summary>Puts the stand-ins of stubs/bin first on this process's PATH.</summary>
+        public static void StubsOnPath()
+        {
+            string bin = Path.Combine(Root, "stubs", "bin");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            if (!path.StartsWith(bin + ":")) Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        }
+
+        public static void MakeExecutable(string file)
+        {
+            Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
+        }
+
         private static void Check(int code)
         {
             if (code != 0) throw new InvalidOperationException("a sandbox command failed with " + code);

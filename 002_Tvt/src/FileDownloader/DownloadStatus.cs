@@ -10,6 +10,8 @@ namespace Tvt.FileDownloader
     {
         Downloaded,
         Failed,
-        AlreadyDownloaded
+        AlreadyDownloaded,
+        CHECKING_COMPLETE,
+        DOWNLOADED = Downloaded
     }
 }

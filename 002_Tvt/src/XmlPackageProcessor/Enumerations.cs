@@ -10,7 +10,8 @@ namespace Tvt.XmlPackageProcessor
         All = 1,
         Think,
         EvritraNotebook,
-        Lenovodesktop
+        Lenovodesktop,
+        ThirdParty
     }
 
     public enum DeviceType
@@ -26,12 +27,12 @@ namespace Tvt.XmlPackageProcessor
         /// Extra and Offer are pinned to 9 and 10; the others are 0 to 3. Stored or parsed values
         /// depend on these numbers.
         /// </summary>
-        Default, Critical, Recommended, Optional, Extra = 9, Offer = 10
+        Default, Critical, Recommended, Optional, BIOS = 4, Extra = 9, Offer = 10, CRITICAL = Critical
     }
 
     public enum PackageType
     {
-        Others, Application, Driver, Bios, FirmWare
+        Others, Application, Driver, Bios, FirmWare, BIOS = Bios, FIRMWARE = FirmWare
     }
 
     public enum ReturnCodeType
@@ -51,7 +52,11 @@ namespace Tvt.XmlPackageProcessor
         Reserved,
         RebootRequired,
         Shutdown,
-        RebootDelayed
+        RebootDelayed,
+        Forced = RebootForced,
+        Delayed = RebootDelayed,
+        NO_REBOOT = Default,
+        FORCE_REBOOT = RebootForced
     }
 
     /// <summary>

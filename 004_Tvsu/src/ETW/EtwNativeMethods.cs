@@ -12,7 +12,7 @@ namespace Tvsu.ETW
         /// Signature must match the native enable callback that ETW calls into; parameter order and
         /// types are fixed by that contract.
         /// </summary>
-        internal delegate void EventEnableCallback([In] ref Guid sourceId, [In] uint isEnabled, [In] byte level, [In] ulong matchAnyKeyword, [In] ulong matchAllkeyword, [In] ref EventFilterDescriptor fileterData, [In, Out] IntPtr callbackContext);
+        internal delegate void EventEnableCallback([In] ref Guid sourceId, [In] uint isEnabled, [In] byte level, [In] ulong matchAnyKeyword, [In] ulong matchAllkeyword, [In] ref EventFilterDescriptor fileterData, [In] IntPtr callbackContext);
 
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32), DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
         internal static extern int EventRegister([In] ref Guid providerId,[In] EventEnableCallback enableCallback, [In] IntPtr callbackContext, out ulong regHandle);

@@ -32,6 +32,12 @@ namespace Tvt.Util.Log
         Fine = 3,
         Info = 4,
         Warning = 5,
-        Severe = 6
+        Severe = 6,
+        INFO = Info,
+        WARNING = Warning,
+        WARN = Warning,
+        SEVERE = Severe,
+        ERROR = Severe,
+        DEBUG = Fine
     }
 }
