@@ -85,6 +85,46 @@ namespace Tests.Support
             if (!path.StartsWith(bin + ":")) Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
         }
 
+        private static readonly string processConfigHome = ConfigHomeOfThisProcess();
+
+        /// <summary>
+        /// Signs a file with a test certificate that this test process trusts. Mono reads its
+        /// certificate stores below XDG_CONFIG_HOME (set when this class loads) once a process, so
+        /// the certificate is made and trusted before the first check.
+        /// </summary>
+        public void SignTrustedForThisProcess(string file)
+        {
+            string cer = Path.Combine(processConfigHome, "test.cer"), pvk = Path.Combine(processConfigHome, "test.pvk"), spc = Path.Combine(processConfigHome, "test.spc");
+            Env["XDG_CONFIG_HOME"] = processConfigHome;
+            lock (typeof(Sandbox))
+            {
+                if (!File.Exists(spc))
+                {
+                    Directory.CreateDirectory(processConfigHome);
+                    Check(Run("makecert", "-r", "-n", "CN=Tvsu Test Signer", "-sv", pvk, cer));
+                    Check(Run("certmgr", "-add", "-c", "Trust", cer));
+                    Check(Run("cert2spc", cer, spc));
+                }
+            }
+            Check(Run("signcode", "-spc", spc, "-v", pvk, file));
+        }
+
+        private static string ConfigHomeOfThisProcess()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "tvsu-tests-config-" + Process.GetCurrentProcess().Id);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            return home;
+        }
+
+        /// <summary>Compiles C# source into an assembly in the sandbox (exe or library by its name).</summary>
+        public string Compile(string name, string source)
+        {
+            string cs = Path2(name + ".cs"), output = Path2(name);
+            File.WriteAllText(cs, source);
+            Check(Run("mcs", "-target:" + (name.EndsWith(".dll") ? "library" : "exe"), "-out:" + output, cs));
+            return output;
+        }
+
         public static void MakeExecutable(string file)
         {
             Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
