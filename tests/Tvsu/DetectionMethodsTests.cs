@@ -15,6 +15,7 @@ namespace Tests.Tvsu
     /// The rule evaluators against real state: files, a versioned assembly, signed and unsigned
     /// detection tools, the device probes' list, and this machine's memory and disks.
     /// </summary>
+    [Collection("Tvsu")]
     public class DetectionMethodsTests : IDisposable
     {
         private readonly Sandbox box = new Sandbox();

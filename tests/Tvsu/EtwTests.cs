@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Tvsu
 {
+    [Collection("Tvsu")]
     public class EtwTests
     {
         [Fact]

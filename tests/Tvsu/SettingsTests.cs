@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Tvsu
 {
+    [Collection("Tvsu")]
     public class SettingsTests : IDisposable
     {
         private const string HKLM = "HKEY_LOCAL_MACHINE";

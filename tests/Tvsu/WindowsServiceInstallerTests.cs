@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests.Tvsu
 {
+    [Collection("Tvsu")]
     public class WindowsServiceInstallerTests : IDisposable
     {
         private readonly Sandbox box = new Sandbox();

@@ -22,5 +22,13 @@ namespace Tvt.FileDownloader
         /// CRC-32 of the file, as 8 hex digits.
         /// </summary>
         public string CRC { get; set; }
+
+        public DownloadStatus Status { get; set; }
+
+        /// <summary>Where the share connector writes the file before it is moved to LocalPath.</summary>
+        public string TempLocalPath
+        {
+            get { return LocalPath + ".unctmp"; }
+        }
     }
 }

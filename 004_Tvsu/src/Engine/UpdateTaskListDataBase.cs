@@ -27,7 +27,7 @@ namespace Tvsu.Engine
         static UpdateTaskListDataBase instance = null;
         private UpateTaskListInfo _UpdateTaskListInfo = null;
         private TvsuLogger tvsuLogger = TvsuLogger.Instance;
-        private string UpdateTaskListXmlPath = EnvironmentManager.GetAppDataFolder() + @"sessionSE\UpdateTaskList.xml";
+        private string UpdateTaskListXmlPath = Path.Combine(EnvironmentManager.GetAppDataFolder(), "sessionSE", "UpdateTaskList.xml");
 
         private UpdateTaskListDataBase()
         {

@@ -34,7 +34,7 @@ namespace Tvsu.Environment
             }
         }
 
-        /// <summary>The program data folder under %ALLUSERSPROFILE%, ending with a separator.</summary>
+        /// <summary>The program data folder under %ALLUSERSPROFILE%, ending with a separator; it holds the session folder sessionSE.</summary>
         public static string GetAppDataFolder()
         {
             if (string.IsNullOrEmpty(appDataFolder))
@@ -45,7 +45,7 @@ namespace Tvsu.Environment
                     root = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
                 }
                 appDataFolder = Path.Combine(root, "Evritra", "SystemUpdate") + Path.DirectorySeparatorChar;
-                Directory.CreateDirectory(appDataFolder);
+                Directory.CreateDirectory(Path.Combine(appDataFolder, "sessionSE"));
             }
             return appDataFolder;
         }

@@ -46,6 +46,9 @@ namespace Tvsu.Installer
             {
                 info = new ProcessStartInfo("pnputil.exe", "/add-driver \"" + file + "\" /install /hwid \"" + arguments + "\"");
             }
+            // Mono splits the argument line by shell rules, where a backslash escapes the next
+            // character; doubled, each one reaches the program as written, e.g. \\server\share.
+            info.Arguments = info.Arguments.Replace("\\", "\\\\");
             info.WorkingDirectory = directory;
             info.UseShellExecute = type == "SHELL";
             info.CreateNoWindow = hide;

@@ -88,7 +88,7 @@ namespace Tvsu.UpdateHistory
                 // The folder is set here. If initialization fails, later exports use an empty
                 // folder, which makes the paths relative.
                 dataBaseFolder = EnvironmentManager.GetAppDataFolder() + "sessionSE";
-                string dataBaseFilePath = dataBaseFolder + "\\" + dataBaseFile;
+                string dataBaseFilePath = Path.Combine(dataBaseFolder, dataBaseFile);
                 dataBase = new UpdateDatabase(dataBaseFilePath);
 
                 isSuccess = true;
@@ -123,14 +123,14 @@ namespace Tvsu.UpdateHistory
              int exitCode = 1;
             // The script has to sit next to the executing assembly. If it is missing, 1 is
             // returned without running anything.
-            string scriptFullPathName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\') + "\\" + wmiProviderScript;
+            string scriptFullPathName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), wmiProviderScript);
             if (!string.IsNullOrEmpty(scriptFullPathName) && File.Exists(scriptFullPathName))
             {
                 Process process = new Process();
 
                 ProcessStartInfo startInfo = new ProcessStartInfo();                
                 string windows = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows);
-                string powerShellFullPath = Path.Combine(windows, PowerShellPath);
+                string powerShellFullPath = windows == "" ? "powershell.exe" : Path.Combine(windows, PowerShellPath);
                 startInfo.FileName = powerShellFullPath;
                 //execution policy param for powershell 2.0
                 startInfo.Arguments = "-ExecutionPolicy Bypass -NoProfile -NonInteractive -File \"" + scriptFullPathName + "\"";
@@ -166,7 +166,7 @@ namespace Tvsu.UpdateHistory
                 dataTable = dataBase.LoadHistoryTable("select * from updatehistory");
             }
 
-            String exportTextFileName = dataBaseFolder + "\\" + exportTextFile;
+            String exportTextFileName = Path.Combine(dataBaseFolder, exportTextFile);
             StreamWriter sw = File.CreateText(exportTextFileName);
 
             try

@@ -72,6 +72,7 @@ namespace Tvsu.Util.Log
         public void Finest(string msg) { Log(Level.Finest, msg); }
         public void Fine(string msg) { Log(Level.Fine, msg); }
         public void Info(string msg) { Log(Level.Info, msg); }
+        public void Info(string msg, Exception ex) { Log(Level.Info, msg, ex); }
         public void Warning(string msg) { Log(Level.Warning, msg); }
         public void Warning(string msg, Exception ex) { Log(Level.Warning, msg, ex); }
         public void Severe(string msg) { Log(Level.Severe, msg); }

@@ -1,0 +1,26 @@
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Tvsu.Util
+{
+    /// <summary>XML text of objects and back, through XmlSerializer.</summary>
+    public static class Serializer
+    {
+        public static string Serialize<T>(T value)
+        {
+            using (StringWriter writer = new StringWriter())
+            {
+                new XmlSerializer(typeof(T)).Serialize(writer, value);
+                return writer.ToString();
+            }
+        }
+
+        public static T Deserialize<T>(string xml)
+        {
+            using (StringReader reader = new StringReader(xml))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+        }
+    }
+}
