@@ -29,6 +29,12 @@ namespace Tests.Support
             return new Update(Tvt.XmlPackageProcessor.Package.Load(file)) { LocalPath = dir, ServerURL = dir };
         }
 
+        /// <summary>Where the search copies packages: sessionSE/Repository.</summary>
+        public static string SessionPackages
+        {
+            get { return Path.Combine(Session, "Repository"); }
+        }
+
         public static string Session
         {
             get { return Path.Combine(global::Tvsu.Environment.EnvironmentManager.GetAppDataFolder(), "sessionSE"); }

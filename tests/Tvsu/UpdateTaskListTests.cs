@@ -44,7 +44,7 @@ namespace Tests.Tvsu
             list.CreatUpateTaskListBeforeSchedulerSearch();
             Assert.Equal("checking", list.GetUpdateTaskStage());
             Assert.True(File.Exists(File1));
-            Update a = Repository.Package(Repository.Session, "t9a", ""), b = Repository.Package(Repository.Session, "t9b", "");
+            Update a = Repository.Package(Repository.SessionPackages, "t9a", ""), b = Repository.Package(Repository.SessionPackages, "t9b", "");
             list.CreateUpdateTaskListBeforeDownloadAndInstall(new[] { a, b });
             Assert.Equal("downloading", list.GetUpdateTaskStage());
             Assert.Equal(new[] { "t9a", "t9b" }, list.GetTaskPendingUpdateList());
@@ -89,11 +89,11 @@ namespace Tests.Tvsu
         public void FirstAccessRechecksSavedStatusesWithDetectInstall()
         {
             string detect = "<DetectInstall><FileExists><File>%PACKAGEPATH%/installed.flag</File></FileExists></DetectInstall>";
-            Update present = Repository.Package(Repository.Session, "t9present", detect);
-            Repository.Package(Repository.Session, "t9gone", detect);
+            Update present = Repository.Package(Repository.SessionPackages, "t9present", detect);
+            Repository.Package(Repository.SessionPackages, "t9gone", detect);
             File.WriteAllText(Path.Combine(present.LocalPath, "installed.flag"), "");
             UpdateTaskListDataBase list = UpdateTaskListDataBase.Instance;
-            list.CreateUpdateTaskListBeforeDownloadAndInstall(new[] { present, Repository.Package(Repository.Session, "t9gone", detect), new Update(new Tvt.XmlPackageProcessor.Package { Id = "t9unknown" }) });
+            list.CreateUpdateTaskListBeforeDownloadAndInstall(new[] { present, Repository.Package(Repository.SessionPackages, "t9gone", detect), new Update(new Tvt.XmlPackageProcessor.Package { Id = "t9unknown" }) });
             list.ChangeUpdateTaskStatus("t9gone", UpdateTaskStatus.installed);
 
             Reload();
@@ -101,7 +101,7 @@ namespace Tests.Tvsu
             Assert.Equal("installfailed", StatusOf("t9gone"));
             Assert.Equal("installfailed", StatusOf("t9unknown"));
             Directory.Delete(present.LocalPath, true);
-            Directory.Delete(Path.Combine(Repository.Session, "t9gone"), true);
+            Directory.Delete(Path.Combine(Repository.SessionPackages, "t9gone"), true);
         }
     }
 }

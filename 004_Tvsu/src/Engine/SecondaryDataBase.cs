@@ -7,8 +7,8 @@ using Tvt.XmlPackageProcessor;
 namespace Tvsu.Engine
 {
     /// <summary>
-    /// The updates whose descriptors the last search copied into the session folder, one folder
-    /// an update named by its id, holding (id).xml.
+    /// The updates whose descriptors the last search copied into the session folder
+    /// (sessionSE/Repository), one folder an update named by its id, holding (id).xml.
     /// </summary>
     public class SecondaryDataBase
     {
@@ -19,7 +19,7 @@ namespace Tvsu.Engine
         /// <summary>Fills the updates by package id, and the descriptor file of each.</summary>
         public void GetDataBase(ref Dictionary<string, Update> updatePkgDic, ref Dictionary<Update, string> updateFilePathDic)
         {
-            string session = Path.Combine(EnvironmentManager.GetAppDataFolder(), "sessionSE");
+            string session = Path.Combine(EnvironmentManager.GetAppDataFolder(), "sessionSE", "Repository");
             if (!Directory.Exists(session))
             {
                 return;

@@ -836,10 +836,10 @@ namespace Tvsu.Sdk
         private static String GetProcessName()
         {
             String strPath = System.Windows.Forms.Application.ExecutablePath;
-            char[] strSplit = { '\\' };
+            char[] strSplit = { Path.DirectorySeparatorChar };
             String[] strArray = strPath.Split(strSplit);
             // Returns only the file name. RestartApplication adds it straight after the install
-            // directory, which therefore has to end with a backslash.
+            // directory, which therefore has to end with a separator.
             return strArray[strArray.Length - 1];
         }
 
