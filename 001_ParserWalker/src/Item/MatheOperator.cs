@@ -106,10 +106,5 @@ namespace Parser.Item
             bool matches = Regex.IsMatch(stringValue(), regex.Append('$').ToString(), RegexOptions.Singleline);
             return matches == sense;
         }
-
-        public override string ToString()
-        {
-            return stringValue();
-        }
     }
 }

@@ -2,23 +2,17 @@ using Microsoft.Win32;
 
 namespace Tvt.Util
 {
-    /// <summary>String values in the registry; key paths may end with a backslash.</summary>
+    /// <summary>String values in HKLM; key paths may end with a backslash.</summary>
     public static class RegistryUtilities
     {
         public enum REGUTIL_KEYS
         {
-            HKEY_LOCAL_MACHINE,
-            HKEY_CURRENT_USER
-        }
-
-        private static RegistryKey Root(REGUTIL_KEYS root)
-        {
-            return root == REGUTIL_KEYS.HKEY_LOCAL_MACHINE ? Registry.LocalMachine : Registry.CurrentUser;
+            HKEY_LOCAL_MACHINE
         }
 
         public static void WriteRegistryValue(REGUTIL_KEYS root, string key, string name, string value)
         {
-            using (RegistryKey k = Root(root).CreateSubKey(key.TrimEnd('\\')))
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key.TrimEnd('\\')))
             {
                 k.SetValue(name, value);
             }
@@ -27,7 +21,7 @@ namespace Tvt.Util
         /// <summary>Deletes the value; a missing one throws only when throwOnMissing is set.</summary>
         public static void DeleteRegName(REGUTIL_KEYS root, string key, string name, bool throwOnMissing)
         {
-            using (RegistryKey k = Root(root).OpenSubKey(key.TrimEnd('\\'), true))
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(key.TrimEnd('\\'), true))
             {
                 if (k != null)
                 {

@@ -72,7 +72,6 @@ namespace Tvsu.Engine.Task
                 {
                     process.WaitWhilePaused();
                     string id = Path.GetFileName(folders[i]);
-                    process.Event.Description = id;
                     process.Event.Progress = i * 50 / folders.Length;
                     if (spDelegate != null)
                     {

@@ -16,9 +16,6 @@ namespace Tvsu.Sdk.Event
 
         public string GroupProcessName { get; set; }
 
-        /// <summary>What the process works on now, e.g. the repository folder searched.</summary>
-        public string Description { get; set; }
-
         public override string ToString()
         {
             return Progress.ToString();
