@@ -84,6 +84,7 @@ namespace Tests.Tvsu
             Assert.Equal(0, box.Run(Path.Combine(Sandbox.Root, "stubs", "bin", "reg.exe"), "add", "HKLM\\" + Preferences, "/v", "Disable", "/t", "REG_SZ", "/d", "YES", "/f"));
             Assert.Equal(0, box.Run(out output, "mono", box.InstallDir + "Tvsu.exe"));
             Assert.Equal("", output.Trim());
+            Assert.Contains("[WARNING] The application is disabled", File.ReadAllText(box.Path2("programdata", "Evritra", "SystemUpdate", "tvsu.log")));
         }
 
         [Fact]

@@ -143,6 +143,10 @@ namespace Tvsu.Sdk
 			// IsAplicationEnabled read env.
 			this.tvsuLogger = TvsuLogger.Instance;
 			this.env = EnvironmentManager.Instance;
+			// Set the log name
+			TvsuLogger.LogName = this.env.LoggerFileName;
+            // Set logger level
+            TvsuLogger.LogLevel = env.LoggerLevel;
 
             try 
             { 
@@ -175,11 +179,6 @@ namespace Tvsu.Sdk
 
 			// We must specify to the enviroment what invokation mechanism was used.
 			EnvironmentManager.Instance.InvokeStyle = StartMode;
-
-			// Set the log name
-			TvsuLogger.LogName = this.env.LoggerFileName;
-            // Set logger level
-            TvsuLogger.LogLevel = env.LoggerLevel;
 
             // Initialize Database
             db = DataBase.Instance;
