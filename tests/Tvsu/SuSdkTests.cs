@@ -23,6 +23,7 @@ namespace Tests.Tvsu
         private const string Preferences = "Software\\Evritra\\System Update\\Preferences";
         private readonly Sandbox box = new Sandbox();
         private readonly string repo;
+        private readonly string programData = Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
 
         public SuSdkTests()
         {
@@ -30,6 +31,7 @@ namespace Tests.Tvsu
             {
                 if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
             }
+            foreach (string mark in Directory.GetFiles(programData, "*.installed")) File.Delete(mark);
             repo = box.Path2("repo");
             foreach (string file in Directory.GetFiles(Path.Combine(Sandbox.Root, "stubs", "repository"), "*", SearchOption.AllDirectories))
             {
@@ -62,6 +64,15 @@ namespace Tests.Tvsu
         {
             var table = new global::Tvsu.UpdateHistory.UpdateDatabase(Path.Combine(Repository.Session, "update_history.db")).LoadHistoryTable("select * from updatehistory");
             return table.Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r["id"], r => (string)r["status"]);
+        }
+
+        /// <summary>Appends to a package's installer in the copied repository and mends its CRC.</summary>
+        private void AppendToInstaller(string id, string text)
+        {
+            string installer = Path.Combine(repo, id, "install.sh"), descriptor = Path.Combine(repo, id, id + ".xml");
+            string crc = Repository.Crc(installer);
+            File.AppendAllText(installer, text);
+            File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace(crc, Repository.Crc(installer)));
         }
 
         private Update[] Search(SuSdk sdk, List<string> folders = null)
@@ -146,12 +157,13 @@ namespace Tests.Tvsu
             Update[] done = sdk.InstallUpdates(found, new Update[0], size => copied += size);
             Assert.True(copied > 0);
             Assert.All(done, u => Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, u.Status));
-            Assert.Equal("installed with /quiet", File.ReadAllText(Path.Combine(found[1].LocalPath, "installed.flag")).Trim());
+            Assert.Equal("installed with /quiet", File.ReadAllText(Path.Combine(programData, "b_driver.installed")).Trim());
+            Assert.Equal(new[] { "a_viewer.xml" }, Directory.GetFiles(found[0].LocalPath).Select(Path.GetFileName));
             Assert.Equal("InstallSuccess", History()["a_viewer"]);
             Assert.Equal("idle", UpdateTaskListDataBase.Instance.GetUpdateTaskStage());
             string[] metrics = File.ReadAllLines(Path.Combine(Repository.Session, "metrics.log"));
-            Assert.Contains("|InstallUpdate||b_driver|Demo driver|Recommended|success|LOCAL|", metrics[0]);
-            Assert.Contains("|a_viewer|", metrics[1]);
+            Assert.Contains("|a_viewer|", metrics[0]);
+            Assert.Contains("|InstallUpdate||b_driver|Demo driver|Recommended|success|LOCAL|", metrics[1]);
             Assert.Equal(2, EnvironmentManager.Instance.LastNumberOfUpdatesInstalled);
             Assert.Equal(0, EnvironmentManager.Instance.NumberOfCriticalPending);
             Assert.Empty(Search(sdk));
@@ -160,10 +172,10 @@ namespace Tests.Tvsu
         [Fact]
         public void ForcedRebootPackage_LeavesTheRestForAfterTheReboot()
         {
-            File.WriteAllText(Path.Combine(repo, "b_driver", "b_driver.xml"), File.ReadAllText(Path.Combine(repo, "b_driver", "b_driver.xml")).Replace("<Reboot type=\"Default\"/>", "<Reboot type=\"RebootForced\"/>"));
+            File.WriteAllText(Path.Combine(repo, "a_viewer", "a_viewer.xml"), File.ReadAllText(Path.Combine(repo, "a_viewer", "a_viewer.xml")).Replace("<Reboot type=\"Default\"/>", "<Reboot type=\"RebootForced\"/>"));
             SuSdk sdk = SuSdk.Instance;
             Update[] done = sdk.InstallUpdates(Search(sdk), null, null);
-            Assert.Equal(new[] { UpdateStatus.INSTALL_AFTER_REBOOT, UpdateStatus.INSTALL_SUCCESSFUL }, done.Select(u => u.Status).ToArray());
+            Assert.Equal(new[] { UpdateStatus.INSTALL_SUCCESSFUL, UpdateStatus.INSTALL_AFTER_REBOOT }, done.Select(u => u.Status).ToArray());
             Assert.Equal("/r /t 0", File.ReadAllLines(Environment.GetEnvironmentVariable("SHUTDOWN_LOG")).Last());
             using (RegistryKey run = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
                 Assert.EndsWith("Tvsu.exe\" CONTINUEINSTALL SHOWGUI", (string)run.GetValue("ContinueAfterReboot"));
@@ -173,24 +185,34 @@ namespace Tests.Tvsu
         }
 
         [Fact]
-        public void CoreqDownloadFailure_FailsTheUpdateThatNeedsIt_DeferredOnesWait()
+        public void CoreqRunsFirst_ItsFailureFailsTheUpdateThatNeedsIt()
         {
-            File.AppendAllText(Path.Combine(repo, "a_viewer", "install.sh"), "# changed\n");
+            AppendToInstaller("a_viewer", "exit 7\n");
+            SuSdk sdk = SuSdk.Instance;
+            Update[] done = sdk.InstallUpdates(Search(sdk), null, null);
+            Assert.Equal(new[] { UpdateStatus.INSTALL_FAILED, UpdateStatus.INSTALL_FAILED }, done.Select(u => u.Status).ToArray());
+            Assert.Equal("InstallFailed", History()["b_driver"]);
+            Assert.False(File.Exists(Path.Combine(programData, "b_driver.installed")));
+            Assert.Equal(0, EnvironmentManager.Instance.LastNumberOfUpdatesInstalled);
+        }
+
+        [Fact]
+        public void DeferredUpdate_IsCopiedThenInstalledLater()
+        {
             SuSdk sdk = SuSdk.Instance;
             Update[] found = Search(sdk);
-            Update[] done = sdk.InstallUpdates(new[] { found[1] }, new[] { found[0] }, null);
-            Assert.Equal(UpdateStatus.DOWNLOAD_FAILED, found[0].Status);
-            Assert.Equal(UpdateStatus.INSTALL_FAILED, found[1].Status);
-            Assert.Equal(2, done.Length);
-            Assert.False(File.Exists(Path.Combine(found[1].LocalPath, "installed.flag")));
+            sdk.InstallUpdates(new[] { found[0] }, new[] { found[1] }, null);
+            Assert.Equal(UpdateStatus.DEFERRED, found[1].Status);
+            Update[] deferred = sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED);
+            Assert.Equal(new[] { "b_driver" }, Ids(deferred));
+            Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, sdk.InstallDeferredUpdates(deferred).Single().Status);
+            Assert.True(File.Exists(Path.Combine(programData, "b_driver.installed")));
         }
 
         [Fact]
         public void CancelDuringTheInstall_FailsTheUpdatesLeft_BEServiceResultFileIsWritten()
         {
-            File.AppendAllText(Path.Combine(repo, "b_driver", "install.sh"), "sleep 1\n");
-            File.WriteAllText(Path.Combine(repo, "b_driver", "b_driver.xml"), File.ReadAllText(Path.Combine(repo, "b_driver", "b_driver.xml"))
-                .Replace(Repository.Crc(Path.Combine(Sandbox.Root, "stubs", "repository", "b_driver", "install.sh")), Repository.Crc(Path.Combine(repo, "b_driver", "install.sh"))));
+            AppendToInstaller("a_viewer", "sleep 1\n");
             string result = box.Path2("result.xml");
             File.WriteAllText(result, "<DownloadAndInstall><InstallResult Progress=\"0\"><Package id=\"a_viewer\" result=\"\"/><Package id=\"b_driver\" result=\"\"/></InstallResult></DownloadAndInstall>");
             Tvt.XmlHelp.XmlHelp.StrXmlFileForEService = result;
@@ -204,9 +226,9 @@ namespace Tests.Tvsu
                     sdk.CancelCurrentTask();
                 });
                 Update[] done = sdk.InstallUpdates(Search(sdk), null, size => { if (!canceler.IsAlive) canceler.Start(); });
-                Assert.Equal(UpdateStatus.INSTALL_FAILED, done[0].Status);
+                Assert.Equal(UpdateStatus.INSTALL_FAILED, done[1].Status);
                 Assert.True(sdk.PauseCurrentTask(true) == false && !sdk.IsTaskRunning());
-                Assert.Contains(File.ReadAllLines(Path.Combine(Repository.Session, "metrics.log")), l => l.Contains("|a_viewer|Demo viewer|") && l.Contains("|canceled|"));
+                Assert.Contains(File.ReadAllLines(Path.Combine(Repository.Session, "metrics.log")), l => l.Contains("|b_driver|Demo driver|") && l.Contains("|canceled|"));
                 Assert.Contains("result=\"INSTALL_FAIL\" Date=", File.ReadAllText(result));
             }
             finally
@@ -227,7 +249,7 @@ namespace Tests.Tvsu
             sdk.RestoreDeclinedUpdates(sdk.GetUpdatesByStatus(UpdateStatus.DECLINED));
             sdk.ReloadUpdateData();
             Assert.Empty(sdk.GetUpdatesByStatus(UpdateStatus.DECLINED));
-            Assert.Equal(3, sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST).Length);
+            Assert.Equal(2, sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST).Length);
 
             DataBase.Instance.ChangeStatus(found[1], UpdateStatus.INSTALL_PENDING);
             sdk.DeletePauseUpdates();
@@ -239,7 +261,7 @@ namespace Tests.Tvsu
             Search(sdk);
             sdk.DeleteExpiredAndNotSupportedUpdates();
             sdk.ReloadUpdateData();
-            Assert.Equal(new[] { "a_viewer", "c_installed" }, Ids(sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST).OrderBy(u => u.Id)));
+            Assert.Equal(new[] { "a_viewer" }, Ids(sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST)));
         }
 
         [Fact]

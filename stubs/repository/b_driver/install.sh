@@ -1,3 +1,3 @@
 #!/bin/sh
-# Installer of the sample package b_driver: leaves installed.flag in its folder.
-echo "installed with $*" > installed.flag
+# Installer of the sample package b_driver: leaves b_driver.installed in the program data folder.
+echo "installed with $*" > "$ALLUSERSPROFILE/b_driver.installed"

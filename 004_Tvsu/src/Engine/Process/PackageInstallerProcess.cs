@@ -1138,8 +1138,8 @@ namespace Tvsu.Engine.Process
             { 
                 dirtemp= dirtemp.Substring(0, dirtemp.Length - 1); 
             }
-            String updateID = dirtemp.Substring(dirtemp.LastIndexOf(@"\") + 1);
-            if (dir.Contains(@"sessionSE\Repository\" + updateID) == false)
+            String updateID = dirtemp.Substring(dirtemp.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+            if (dir.Contains(Path.Combine("sessionSE", "Repository", updateID)) == false)
             { return; }
 
             // Every subfolder is removed, whatever is in it. Failures are ignored and later

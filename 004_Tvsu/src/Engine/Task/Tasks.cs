@@ -38,8 +38,9 @@ namespace Tvsu.Engine.Task
     /// <summary>
     /// Searches the repository folder (NetworkShareFolder) package by package: copies each
     /// descriptor and its external files into the session folder, and answers the updates that
-    /// apply to this system and are not installed, recorded in the DataBase. spDelegate hears of
-    /// each folder searched, seDelegate of an error that ends the search.
+    /// apply to this system and are not installed, recorded in the DataBase; only their session
+    /// folders stay. spDelegate hears of each folder searched, seDelegate of an error that ends
+    /// the search.
     /// </summary>
     public class ApplicableUpdatesTask : Task
     {
@@ -94,10 +95,6 @@ namespace Tvsu.Engine.Task
                         TvsuLogger.Instance.Warning("No package in " + folders[i], e);
                     }
                 }
-                foreach (string stale in Directory.GetDirectories(session).Where(d => !found.Any(u => u.LocalPath == d)))
-                {
-                    Directory.Delete(stale, true);
-                }
                 GUR2.CandidateUpdates = found.ToArray();
                 ArrayList applicable = new ArrayList();
                 foreach (Update update in found.TakeWhile(u => !process.Canceled))
@@ -116,6 +113,10 @@ namespace Tvsu.Engine.Task
                     {
                         TvsuLogger.Instance.Warning("Could not evaluate " + update.Id, e);
                     }
+                }
+                foreach (string stale in Directory.GetDirectories(session).Where(d => !applicable.Cast<Update>().Any(u => u.LocalPath == d)))
+                {
+                    Directory.Delete(stale, true);
                 }
                 DataBase.Instance.ReloadUpdates((Update[])applicable.ToArray(typeof(Update)));
                 process.Session.UpdateResponse = applicable;
@@ -190,8 +191,8 @@ namespace Tvsu.Engine.Task
     }
 
     /// <summary>
-    /// Copies the installer files of the requested updates (progress through the downloading
-    /// delegate), then, when install is set, installs them with PackageInstallerProcess. With
+    /// Copies the installer files of the requested and the deferred updates (progress through the
+    /// downloading delegate), then, when install is set, installs them with PackageInstallerProcess. With
     /// InstallDeferred the request is the deferred updates installed now, so none is deferred.
     /// </summary>
     public class InstallUpdatesTask : Task
@@ -216,10 +217,11 @@ namespace Tvsu.Engine.Task
                 {
                     process.Session.DeferredUpdates = null;
                 }
+                Update[] deferred = process.Session.DeferredUpdates == null ? new Update[0] : process.Session.DeferredUpdates.Cast<Update>().ToArray();
                 UpdateTaskListDataBase.Instance.CreateUpdateTaskListBeforeDownloadAndInstall(updates);
                 LocalDownload copier = new LocalDownload(new TvsuUNCAuthenticator());
                 process.OnCancel = copier.Cancel;
-                foreach (Update update in updates.Where(u => u.RepositoryType != RepositoryTypes.PRELOAD))
+                foreach (Update update in updates.Concat(deferred).Where(u => u.RepositoryType != RepositoryTypes.PRELOAD))
                 {
                     UpdateTaskListDataBase.Instance.ChangeUpdateTaskStatus(update.Id, UpdateTaskStatus.downloading);
                     bool copied = ApplicableUpdatesTask.Copy(copier, update.GetInstallerFiles(), downDelegate, process);
