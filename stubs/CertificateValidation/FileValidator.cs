@@ -1,5 +1,6 @@
 // Stand-in of the certificate-validation library: a file is Trusted only when its Authenticode
-// signature verifies and chains to a root in Mono's trust store (certmgr -add -c Trust).
+// signature verifies, still matches the file, and chains to a root in Mono's trust store
+// (certmgr -add -c Trust).
 using System;
 using Mono.Security.Authenticode;
 
@@ -18,7 +19,8 @@ namespace Lenovo.CertificateValidation
             try
             {
                 AuthenticodeDeformatter deformatter = new AuthenticodeDeformatter(fileName);
-                return deformatter.IsTrusted() ? TrustStatus.Trusted : TrustStatus.Untrusted;
+                // Reason stays 0 only while the signed hash still matches the file.
+                return deformatter.IsTrusted() && deformatter.Reason == 0 ? TrustStatus.Trusted : TrustStatus.Untrusted;
             }
             catch (Exception)
             {

@@ -116,7 +116,19 @@ namespace Tests.ConfigScheduledTask
         }
 
         [Fact]
-        public void C4_UnsignedShimNeverStarts_LoginTaskStillDeleted()
+        public void UnsignedOrAlteredShimNeverStarts_LoginTaskStillDeleted()
+        {
+            string shim = box.InstallDir + "tvsuShim.exe";
+            DeleteLoginTaskWithoutShim();
+            box.SignTrusted(shim);
+            byte[] bytes = File.ReadAllBytes(shim);
+            // "DOS mode" becomes "dOS mode": the shim still runs but no longer matches its signature.
+            bytes[System.Text.Encoding.ASCII.GetString(bytes).IndexOf("DOS mode")] ^= 0x20;
+            File.WriteAllBytes(shim, bytes);
+            DeleteLoginTaskWithoutShim();
+        }
+
+        private void DeleteLoginTaskWithoutShim()
         {
             Config("CREATELOGINTASK");
             Config("DELETELOGINTASK");
