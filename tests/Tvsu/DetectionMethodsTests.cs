@@ -87,6 +87,15 @@ namespace Tests.Tvsu
         }
 
         [Fact]
+        public void Coreq_VersionPartWithALetterComparesAsTextAndBreaksNoOtherRule()
+        {
+            GUR2.CandidateUpdates = new[] { new Update(new Package { Name = "Tool", Version = "1.0a" }), new Update(new Package { Name = "Driver", Version = "1.2.0.0" }) };
+            Assert.True(M.evalCoreqByVersion("driver", "1.2"));
+            Assert.True(M.evalCoreqByLevel("tool", "1.0A"));
+            Assert.False(M.evalCoreqByVersion("tool", "1.0b"));
+        }
+
+        [Fact]
         public void FileDate_OperatorsBoundsAndTimeZones()
         {
             Assert.True(M.evalFileDate(stamped, "eq", new[] { "2020-6-15" }, new[] { 0 }));

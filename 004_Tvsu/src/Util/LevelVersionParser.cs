@@ -3,17 +3,18 @@ using System;
 namespace Tvsu.Util
 {
     /// <summary>
-    /// Compares dotted versions part by part as numbers, so "05.1" and "5.01" both read 5.1.
+    /// Compares dotted versions part by part as numbers, so "05.1" and "5.01" both read 5.1; a part
+    /// that is not a number compares as text, ignoring case.
     /// </summary>
     public static class LevelVersionParser
     {
         /// <summary>True when both versions are the same, missing parts counting as 0.</summary>
         public static bool parseVersion(string version, string actual)
         {
-            long[] wanted = Parts(version), found = Parts(actual);
+            string[] wanted = Parts(version), found = Parts(actual);
             for (int i = 0; i < Math.Max(wanted.Length, found.Length); i++)
             {
-                if ((i < wanted.Length ? wanted[i] : 0) != (i < found.Length ? found[i] : 0))
+                if (!Same(Part(wanted, i), Part(found, i)))
                 {
                     return false;
                 }
@@ -27,10 +28,10 @@ namespace Tvsu.Util
         /// </summary>
         public static bool parseLevel(string level, string actual)
         {
-            long[] wanted = Parts(level), found = Parts(actual);
+            string[] wanted = Parts(level), found = Parts(actual);
             for (int i = 0; i < wanted.Length; i++)
             {
-                if (wanted[i] != (i < found.Length ? found[i] : 0))
+                if (!Same(wanted[i], Part(found, i)))
                 {
                     return false;
                 }
@@ -38,15 +39,20 @@ namespace Tvsu.Util
             return true;
         }
 
-        private static long[] Parts(string version)
+        private static string[] Parts(string version)
         {
-            string[] parts = version.Trim().Split('.');
-            long[] numbers = new long[parts.Length];
-            for (int i = 0; i < parts.Length; i++)
-            {
-                numbers[i] = long.Parse(parts[i]);
-            }
-            return numbers;
+            return version.Trim().Split('.');
+        }
+
+        private static string Part(string[] parts, int i)
+        {
+            return i < parts.Length ? parts[i] : "0";
+        }
+
+        private static bool Same(string wanted, string found)
+        {
+            long a, b;
+            return long.TryParse(wanted, out a) && long.TryParse(found, out b) ? a == b : string.Compare(wanted, found, true) == 0;
         }
     }
 }
