@@ -72,7 +72,8 @@ namespace Parser.Walker
             }
             if (value is int || value is long || value is short || value is byte)
             {
-                return new NumberItem(Convert.ToInt32(value));
+                long number = Convert.ToInt64(value);
+                return number < int.MinValue || number > int.MaxValue ? new NumberItem((double)number) : new NumberItem((int)number);
             }
             return new NumberItem(Convert.ToDouble(value));
         }

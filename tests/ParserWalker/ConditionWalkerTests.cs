@@ -44,6 +44,7 @@ namespace Tests.ParserWalker
             Assert.False(Where(condition, "a", 10, "b", 3, "c", 1.4, "name", "xy"));
             Assert.False(Where(condition, "a", 10, "b", 2, "c", 1.5, "name", "xy"));
             Assert.True(Where(N(T.LE, "<=", Str("'abc'"), Str("'abd'")), "a", 1));
+            Assert.True(Where(N(T.GT, ">", Col("x"), Int("0")), "x", 5000000000L));
         }
 
         [Fact]
