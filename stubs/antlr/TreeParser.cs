@@ -78,12 +78,9 @@ namespace antlr
 
     public class NoViableAltException : RecognitionException
     {
-        public readonly AST node;
-
         public NoViableAltException(AST t)
             : base("unexpected AST node: " + (t == null ? "null" : t.ToString()))
         {
-            node = t;
         }
     }
 

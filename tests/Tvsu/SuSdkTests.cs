@@ -40,7 +40,7 @@ namespace Tests.Tvsu
                 File.Copy(file, target);
             }
             Registry.LocalMachine.DeleteSubKeyTree(Preferences, false);
-            EnvironmentManager.Instance.NetworkShareFolder = repo;
+            Preference("RepositoryLocation", repo);
             ExitWindows.BNeedReboot = false;
         }
 

@@ -94,7 +94,6 @@ namespace Tvsu.Environment
         public string NetworkShareFolder
         {
             get { return Preference("RepositoryLocation", ""); }
-            set { SetPreference("RepositoryLocation", value); }
         }
 
         public string SelectionServer

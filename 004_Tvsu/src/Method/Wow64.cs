@@ -101,10 +101,6 @@ namespace Tvsu.Method
             {
                 return BitConverter.GetBytes((int)value);
             }
-            if (value is long)
-            {
-                return BitConverter.GetBytes((long)value);
-            }
             return value as byte[];
         }
     }
