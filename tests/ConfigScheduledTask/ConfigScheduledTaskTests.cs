@@ -68,7 +68,7 @@ namespace Tests.ConfigScheduledTask
         }
 
         [Fact]
-        public void C1_DayOutsideTheWeekGivesMondayToThursday_TooFewArgumentsRegisterNothing()
+        public void DayOutsideTheWeekGivesMondayToThursday_TooFewArgumentsRegisterNothing()
         {
             Config("CREATE", Time, "9", "-search A");
             Assert.Contains(Select("TVSUUpdateTask", "//t:DaysOfWeek").FirstChild.LocalName,

@@ -7,18 +7,6 @@ namespace Tests.Support
     /// <summary>Writes packages in the descriptor format of design.md.</summary>
     internal static class Repository
     {
-        /// <summary>CRC-32 (IEEE) of a file as 8 hex digits, to write into descriptors.</summary>
-        public static string Crc(string file)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in File.ReadAllBytes(file))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            return (crc ^ 0xFFFFFFFF).ToString("X8");
-        }
-
         /// <summary>Writes folder/id/id.xml with the given inner XML and gives its update, found there.</summary>
         public static Update Package(string folder, string id, string inner, string attributes = "")
         {

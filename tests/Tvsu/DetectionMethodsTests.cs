@@ -154,7 +154,7 @@ namespace Tests.Tvsu
         }
 
         [Fact]
-        public void T14_Gur2JudgesADescriptorFromThisMachine()
+        public void Gur2JudgesADescriptorFromThisMachine()
         {
             Update update = Descriptor(
                 "<SystemCompatibility><System mtm=\"\" os=\"\"/></SystemCompatibility>" +

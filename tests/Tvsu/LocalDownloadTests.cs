@@ -5,6 +5,7 @@ using Tvsu.FileDownloader;
 using Tvsu.FileNetwork;
 using Tvsu.UNC_Authenticator;
 using Tvt.FileDownloader;
+using Tvt.Util;
 using Xunit;
 
 namespace Tests.Tvsu
@@ -31,7 +32,7 @@ namespace Tests.Tvsu
 
         private FileToDownloadBean Bean(string server)
         {
-            return new FileToDownloadBean { ServerPath = server, LocalPath = box.Path2("local", "a.bin"), CRC = Repository.Crc(source) };
+            return new FileToDownloadBean { ServerPath = server, LocalPath = box.Path2("local", "a.bin"), CRC = CrcGenerator.Crc(source) };
         }
 
         private static LocalDownload Downloader()

@@ -11,6 +11,7 @@ using Tvsu.Environment;
 using Tvsu.Sdk;
 using Tvsu.Util;
 using Tvt.PackageTrustManager;
+using Tvt.Util;
 using Xunit;
 
 namespace Tests.Tvsu
@@ -70,9 +71,9 @@ namespace Tests.Tvsu
         private void AppendToInstaller(string id, string text)
         {
             string installer = Path.Combine(repo, id, "install.sh"), descriptor = Path.Combine(repo, id, id + ".xml");
-            string crc = Repository.Crc(installer);
+            string crc = CrcGenerator.Crc(installer);
             File.AppendAllText(installer, text);
-            File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace(crc, Repository.Crc(installer)));
+            File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace(crc, CrcGenerator.Crc(installer)));
         }
 
         private Update[] Search(SuSdk sdk, List<string> folders = null)

@@ -14,7 +14,7 @@ namespace Tvt.Util
             return string.Compare(Crc(file), crc == null ? null : crc.Trim(), ignoreCase) == 0;
         }
 
-        private static string Crc(string file)
+        internal static string Crc(string file)
         {
             uint crc = 0xFFFFFFFF;
             byte[] buffer = new byte[65536];
