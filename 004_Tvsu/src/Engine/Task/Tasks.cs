@@ -192,8 +192,9 @@ namespace Tvsu.Engine.Task
 
     /// <summary>
     /// Copies the installer files of the requested and the deferred updates (progress through the
-    /// downloading delegate), then, when install is set, installs them with PackageInstallerProcess. With
-    /// InstallDeferred the request is the deferred updates installed now, so none is deferred.
+    /// downloading delegate), then, when install is set, installs them with
+    /// PackageInstallerProcess. With InstallDeferred the request is the deferred updates installed
+    /// now, so none is deferred.
     /// </summary>
     public class InstallUpdatesTask : Task
     {
