@@ -77,6 +77,47 @@ namespace Tests
             Assert.Throws<Exception>(() => XmlHelp.UpdateNode(file, "Results", "Package", "id", "a", D("nothere", "1"), null));
             Assert.True(XmlHelp.UpdateNode(file, "/Results", "Package", null, null, D(), "new"));
             Assert.Equal("new", Load().SelectSingleNode("/Results/Package").InnerText);
+
+            Assert.Throws<Exception>(() => XmlHelp.UpdateNode(file, "/Results", "Other", null, null, D("id", "x"), "x"));
+            Assert.Throws<Exception>(() => XmlHelp.InsertAttributes(file, "/Results", "Other", null, null, D("y", "1")));
+            XmlElement package = (XmlElement)Load().SelectSingleNode("/Results/Package");
+            Assert.Equal("a", package.GetAttribute("id"));
+            Assert.Equal("new", package.InnerText);
+            Assert.False(package.HasAttribute("y"));
+        }
+
+        [Fact]
+        public void CallsOnTwoThreads_EachEditOnlyTheirOwnFile()
+        {
+            string other = file + ".other.xml";
+            var errors = new List<Exception>();
+            System.Threading.ThreadStart edit(string path) => () =>
+            {
+                try
+                {
+                    for (int i = 0; i < 100; i++)
+                    {
+                        XmlHelp.InsertNode(path, "/Results", "Package", true, D("file", path), null, null, null);
+                        XmlHelp.InsertAttributes(path, "/Results", "Package", null, null, D("file", path));
+                    }
+                }
+                catch (Exception e) { lock (errors) errors.Add(e); }
+            };
+            try
+            {
+                XmlHelp.CreateXmlDocument(file, "Results", "utf-8", null);
+                XmlHelp.CreateXmlDocument(other, "Results", "utf-8", null);
+                var threads = new[] { new System.Threading.Thread(edit(file)), new System.Threading.Thread(edit(other)) };
+                foreach (var t in threads) t.Start();
+                foreach (var t in threads) t.Join();
+                Assert.Empty(errors);
+                Assert.Equal(100, Load().SelectNodes("/Results/Package[@file='" + file + "']").Count);
+                Assert.Equal(0, Load().SelectNodes("/Results/Package[@file!='" + file + "']").Count);
+            }
+            finally
+            {
+                File.Delete(other);
+            }
         }
 
         [Fact]

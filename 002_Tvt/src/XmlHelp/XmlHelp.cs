@@ -6,14 +6,16 @@ using System.Xml;
 namespace Tvt.XmlHelp
 {
     /// <summary>
-    /// All members are static and share one document, node and element field, so two calls running
-    /// at once can overwrite each other's working element; only UpdateNode (four-argument form
-    /// excluded) and GetXmlElement take a lock, and they use different locks.
+    /// All members are static; the document, node and element fields are kept per thread, so
+    /// calls on different threads never share a working document or element.
     /// </summary>
     public class XmlHelp
     {
+        [ThreadStatic]
         private static XmlDocument xmldoc;
+        [ThreadStatic]
         private static XmlNode xmlnode;
+        [ThreadStatic]
         private static XmlElement xmlelem;
         /// <summary>
         /// Lock guards the attribute-updating UpdateNode; Lock2 guards GetXmlElement, which the
@@ -248,13 +250,13 @@ namespace Tvt.XmlHelp
                 else
                 {
                     XmlNodeList xnl = xn.ChildNodes;
+                    // If no child matches, xmlelem stays null and adding an attribute throws.
+                    xmlelem = null;
                     foreach (XmlNode xndoc in xnl)
                     {
-                        // The cast throws on comments or text nodes under the parent; if no child
-                        // matches, xmlelem is left on the last child visited.
-                        xmlelem = (XmlElement)xndoc;
-                        if (xmlelem.Name == childName)
+                        if (xndoc.Name == childName)
                         {
+                            xmlelem = (XmlElement)xndoc;
                             break;
                         }
                     }
@@ -335,11 +337,12 @@ namespace Tvt.XmlHelp
                     else
                     {
                         XmlNodeList xnl = xn.ChildNodes;
+                        xmlelem = null;
                         foreach (XmlNode xndoc in xnl)
                         {
-                            xmlelem = (XmlElement)xndoc;
-                            if (xmlelem.Name == childName)
+                            if (xndoc.Name == childName)
                             {
+                                xmlelem = (XmlElement)xndoc;
                                 break;
                             }
                         }
