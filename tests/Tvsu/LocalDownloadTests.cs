@@ -102,6 +102,14 @@ namespace Tests.Tvsu
             Assert.Equal(FileDownloadStatus.DownLoadFinished, info.DlStatus);
             Assert.Equal(content.Length, reported);
             Assert.Equal(content, File.ReadAllBytes(bean.LocalPath));
+
+            Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("UNC_ROOT"), "srv", "other"));
+            FileToDownloadBean other = Bean(source);
+            other.RepositoryLocation = @"\\srv\other";
+            other.LocalPath = box.Path2("other", "a.bin");
+            FileDownloadInfo copied = new FileDownloadInfo(other);
+            Downloader().StartDownload(copied, null);
+            Assert.Equal(FileDownloadStatus.DownLoadFinished, copied.DlStatus);
         }
     }
 }

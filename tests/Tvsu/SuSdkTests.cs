@@ -76,6 +76,18 @@ namespace Tests.Tvsu
             File.WriteAllText(descriptor, File.ReadAllText(descriptor).Replace(crc, CrcGenerator.Crc(installer)));
         }
 
+        /// <summary>Copies b_driver as a package of its own, with no coreq and the given descriptor changes.</summary>
+        private void Clone(string id, params string[] changes)
+        {
+            Directory.CreateDirectory(Path.Combine(repo, id));
+            string installer = Path.Combine(repo, id, "install.sh");
+            File.WriteAllText(installer, File.ReadAllText(Path.Combine(repo, "b_driver", "install.sh")).Replace("b_driver", id));
+            string xml = File.ReadAllText(Path.Combine(repo, "b_driver", "b_driver.xml")).Replace("b_driver", id)
+                .Replace("0F1845F8", CrcGenerator.Crc(installer)).Replace("<Coreq name=\"a_viewer\" version=\"1.0\"/>", "");
+            for (int i = 0; i < changes.Length; i += 2) xml = xml.Replace(changes[i], changes[i + 1]);
+            File.WriteAllText(Path.Combine(repo, id, id + ".xml"), xml);
+        }
+
         private Update[] Search(SuSdk sdk, List<string> folders = null)
         {
             return sdk.GetApplicableUpdates(folders == null ? null : new Tvt.Helpcenter.LocalRepository.searchingFolderDelegate(folders.Add), null);
@@ -183,6 +195,30 @@ namespace Tests.Tvsu
             Update[] after = sdk.InstallDeferredUpdates(sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_AFTER_REBOOT));
             Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, after.Single().Status);
             Assert.Equal(2, EnvironmentManager.Instance.LastNumberOfUpdatesInstalled);
+        }
+
+        [Fact]
+        public void RebootPackage_BiosRunsRightBeforeIt_HiddenUpdatesBeforeItStayInstalled()
+        {
+            const string visible = "hide=\"false\"", high = "<Priority type=\"High\"/>", forced = "<Reboot type=\"RebootForced\"/>";
+            Clone("bios", "<Severity type=\"Recommended\"/>", "<Severity type=\"BIOS\"/>", high, "<Priority type=\"Highest\"/>");
+            Clone("h1", visible, "hide=\"true\"");
+            Clone("h2", visible, "hide=\"true\"");
+            Clone("r1", forced.Replace("RebootForced", "Default"), forced, high, "<Priority type=\"Middle\"/>");
+            Clone("z_after", high, "<Priority type=\"Low\"/>");
+            SuSdk sdk = SuSdk.Instance;
+            Update[] found = Search(sdk);
+            Update[] done = sdk.InstallUpdates(found.Where(u => u.Id != "a_viewer" && u.Id != "b_driver").ToArray(), null, null);
+            Assert.Equal(new[] { "bios", "h1", "h2", "r1" }, Ids(done.Where(u => u.Status == UpdateStatus.INSTALL_SUCCESSFUL).OrderBy(u => u.Id)));
+            Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, done.Single(u => u.Id == "z_after").Status);
+
+            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false);
+            Clone("h3", visible, "hide=\"true\"");
+            Clone("r2", forced.Replace("RebootForced", "Default"), forced, high, "<Priority type=\"Middle\"/>");
+            done = sdk.InstallUpdates(Search(sdk).Where(u => u.Id == "h3" || u.Id == "r2").ToArray(), null, null);
+            Assert.Equal(new[] { "h3", "r2" }, Ids(done.Where(u => u.Status == UpdateStatus.INSTALL_SUCCESSFUL).OrderBy(u => u.Id)));
+            using (RegistryKey run = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
+                Assert.Null(run == null ? null : run.GetValue("ContinueAfterReboot"));
         }
 
         [Fact]

@@ -124,6 +124,7 @@ namespace Tvsu.Engine
         /// </summary>
         private void ChangeStatusByDetectInstall()
         {
+            string startDir = System.Environment.CurrentDirectory;
             try
             {
                 if (_UpdateTaskListInfo != null && _UpdateTaskListInfo.UpdateStatusList != null)
@@ -180,8 +181,8 @@ namespace Tvsu.Engine
                             {
                                 ChangeUpdateTaskStatus(updateToCheck.Package.Id, UpdateTaskStatus.installfailed);
                             }
-                            // Not in a finally block: if evaluation throws, the working directory
-                            // stays on the package folder and the remaining items are skipped.
+                            // If evaluation throws, the remaining items are skipped and the catch
+                            // below restores the working directory.
                             System.Environment.CurrentDirectory = currDir;
                         }
 
@@ -203,6 +204,7 @@ namespace Tvsu.Engine
             catch (Exception ex)
             {
                 tvsuLogger.Info("ChangeStatusByDetectInstall exception!" + ex.ToString());
+                System.Environment.CurrentDirectory = startDir;
             }
         }
 

@@ -79,13 +79,11 @@ namespace Tvsu.Engine
                     if( command.ToUpper().IndexOf(".MSU") > -1 || command.ToUpper().IndexOf(".MSI") > -1)
                     {
                         // append /norestart for msu/msi by force even package specify "/forcerestart"
-                        if( arguments.IndexOf("forcerestart") > -1 )
+                        if( arguments.IndexOf("forcerestart", StringComparison.OrdinalIgnoreCase) > -1 )
                         {
                           
-                            // The match is case-sensitive. An argument written in a different
-                            // case, such as "ForceRestart", gets " /norestart " appended and keeps
-                            // its own switch.
-                            arguments = arguments.Replace("forcerestart","norestart");
+                            // The match ignores case, so "ForceRestart" is replaced too.
+                            arguments = System.Text.RegularExpressions.Regex.Replace(arguments, "forcerestart", "norestart", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                         }
                         else 
                         {

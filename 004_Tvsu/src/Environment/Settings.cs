@@ -163,8 +163,8 @@ namespace Tvsu.Environment {
         }
 
         /// <summary>
-        /// Shared static result; when the value exists but the query returns null, the array from
-        /// an earlier call is returned unchanged.
+        /// Shared static result, reset on every call; when the value exists but the query returns
+        /// null, null is returned.
         /// </summary>
         private static String[] val1;
         /// <summary>
@@ -176,6 +176,7 @@ namespace Tvsu.Environment {
         /// <returns>return a SZM registry value</returns>
         public static String[] getRegistryValueSZM(String root, String key, String field)
         {
+            val1 = null;
             bool success = false;
 
             try
@@ -263,6 +264,7 @@ namespace Tvsu.Environment {
                     }
                     catch (Exception)
                     {
+                        Wow64.EnableRedirection();
                         throw new Exception(" The convert is not exist");
                     }
                 }
@@ -316,15 +318,18 @@ namespace Tvsu.Environment {
             {
                 // The first OpenSubKey only tests whether the key exists; the write itself needs
                 // the writable handle that follows.
-                if (rk.OpenSubKey(key) != null)
+                RegistryKey subkey = rk.OpenSubKey(key);
+                if (subkey != null)
                 {
-                    rk.OpenSubKey(key, true).SetValue(field, val);
+                    subkey.Close();
+                    subkey = rk.OpenSubKey(key, true);
                 }
                 else
                 {
-                    rk.CreateSubKey(key);
-                    rk.OpenSubKey(key, true).SetValue(field, val);
+                    subkey = rk.CreateSubKey(key);
                 }
+                subkey.SetValue(field, val);
+                subkey.Close();
                 // An unknown root name returns null from getRegistryKey, and the write is then
                 // silently skipped.
                 rk.Close();
@@ -417,7 +422,7 @@ namespace Tvsu.Environment {
                 }
                 else
                 {
-                    rk.CreateSubKey(key);
+                    rk.CreateSubKey(key).Close();
                     if (val == null)//set default as "0"
                     {
                         val = new byte[1];

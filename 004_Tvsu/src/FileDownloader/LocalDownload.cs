@@ -429,8 +429,8 @@ namespace Tvsu.FileDownloader
                 if (UNCAuthenticator.ConnectStatusTable != null && UNCAuthenticator.ConnectStatusTable.Count > 0)
                 {
                     // The table is indexed by the exact repository location; a location missing
-                    // from a non-empty table gives null, and the cast to bool then throws.
-                    connectedByUncConnector = (bool)UNCAuthenticator.ConnectStatusTable[(fileInfo.Bean as FileToDownloadBean).RepositoryLocation];
+                    // from it was not connected through the connector.
+                    connectedByUncConnector = true.Equals(UNCAuthenticator.ConnectStatusTable[(fileInfo.Bean as FileToDownloadBean).RepositoryLocation]);
                 }
 
                 if (connectedByUncConnector)

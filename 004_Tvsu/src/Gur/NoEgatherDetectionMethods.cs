@@ -480,8 +480,8 @@ namespace Tvsu.Gur
             if (file.Equals("")) return false;
             file = PathExpander.getExpandedPath(file);
             FileInfo exeFile = new FileInfo(file);
-            // result starts true, so if reading or parsing the version throws, the empty catch
-            // returns true for a file that exists. Only a missing file gives false.
+            // If reading or parsing the version throws, or the file is missing, the result is
+            // false.
             bool result = true;
             if (exeFile.Exists == true)
             {
@@ -497,6 +497,7 @@ namespace Tvsu.Gur
                 }
                 catch (System.Exception)
                 {
+                    result = false;
                 }
             }
             else
@@ -532,8 +533,7 @@ namespace Tvsu.Gur
             if (file.Equals("")) return false;
             file = PathExpander.getExpandedPath(file);
             FileInfo exeFile = new FileInfo(file);
-            // As in evalFileVersionByVersion, an exception after the file is found leaves result
-            // true.
+            // As in evalFileVersionByVersion, an exception after the file is found gives false.
             bool result = true;
             if (exeFile.Exists == true)
             {
@@ -548,6 +548,7 @@ namespace Tvsu.Gur
                 }
                 catch (System.Exception)
                 {
+                    result = false;
                 }
             }
             else

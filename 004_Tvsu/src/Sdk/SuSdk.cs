@@ -53,8 +53,9 @@ namespace Tvsu.Sdk
         private UNCAuthenticator unc;
 
         /// <summary>
-        /// Set by CheckRebootStatus when a requested update is in INSTALL_AFTER_REBOOT. It makes
-        /// SetLastNumberOfUpdatesInstalled add to the stored count instead of replacing it.
+        /// Set by CheckRebootStatus when a requested update is in INSTALL_AFTER_REBOOT, cleared when
+        /// none is. It makes SetLastNumberOfUpdatesInstalled add to the stored count instead of
+        /// replacing it.
         /// </summary>
         private bool isInstallAfterReboot = false;
 
@@ -341,8 +342,11 @@ namespace Tvsu.Sdk
             }
 
             if (key != null)
+            {
                 // Modify "LASTSCANDATE"
                 key.SetValue(valueName, DateTime.Now.ToString(value, CultureInfo.InvariantCulture)); 
+                key.Close();
+            }
         }
 
 		private void CheckServerURL()
@@ -380,7 +384,7 @@ namespace Tvsu.Sdk
                                 // removed.
                                 string statusForWmi = !File.Exists(bean.LocalPath) ? "ExternalFileNotExist" : "ExternalFileCrcNotMatch";
                                 new UpdateHistoryManager().SaveUpdateHistory(update, "NotApplicable", statusForWmi);
-                                tvsuLogger.Logger.Log(Tvt.Util.Log.Level.INFO, String.Format("The update {0} download failed, the file {1} does not exist or the file's CRC is incorrect..", update.Title, update.LocalPath));
+                                tvsuLogger.Logger.Log(Tvt.Util.Log.Level.INFO, String.Format("The update {0} download failed, the file {1} does not exist or the file's CRC is incorrect..", update.Title, bean.LocalPath));
                                 break;
                             }
                         }
@@ -432,7 +436,7 @@ namespace Tvsu.Sdk
 		{
 			tvsuLogger.Info( "Install Updates" );
             // This must run before the task, because SetLastNumberOfUpdatesInstalled reads the
-            // flag it sets. The flag is never reset back to false.
+            // flag it sets for this install.
             CheckRebootStatus(updatesInstall);
 
 			this.task = new InstallUpdatesTask(downDelegate,true);
@@ -498,6 +502,7 @@ namespace Tvsu.Sdk
         /// <param name="ups">update array</param>
         private void CheckRebootStatus(Update[] ups)
         {
+            this.isInstallAfterReboot = false;
             if (null !=  ups)
             {
                 foreach (Update up in ups)
@@ -796,15 +801,14 @@ namespace Tvsu.Sdk
 			tvsuLogger.Info("Decline update");
 			try
 			{
-                // A failure is only logged, so the message saying it succeeded is logged either
-                // way.
+                // A failure is only logged; success is logged only after the change.
                 this.db.ChangeStatus(update, UpdateStatus.DECLINED);				
+				tvsuLogger.Info("Decline update success");
 			}
 			catch(Exception e)
 			{
 				tvsuLogger.Severe("Unable to decline the update",e);				
 			}
-			tvsuLogger.Info("Decline update success");
 		}
 		
 		public void RestoreDeclinedUpdates(Update[] updates)
@@ -817,12 +821,12 @@ namespace Tvsu.Sdk
 				{
                     this.db.ChangeStatus(update, UpdateStatus.PICK_LIST);	                
                 }
+				tvsuLogger.Info("Restore Declined updates success");
 			}
 			catch(Exception e)
 			{
 				tvsuLogger.Severe("Unable to restore the declined update",e);				
 			}	
-			tvsuLogger.Info("Restore Declined updates success");
 		}
 		
 		public void DeleteExpiredAndNotSupportedUpdates()
@@ -845,9 +849,11 @@ namespace Tvsu.Sdk
         public static void RestartApplication()
         {
             // Throws NullReferenceException if the product key or either value is missing.
-            String InstallDirectory = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(PRODUCT_KEY).GetValue(VALUE_DIRECTORY).ToString();
+            RegistryKey productKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(PRODUCT_KEY);
+            String InstallDirectory = productKey.GetValue(VALUE_DIRECTORY).ToString();
             String ProcessName = GetProcessName();
-            String LaunchedArgs = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(PRODUCT_KEY).GetValue(LAUNCHED).ToString();
+            String LaunchedArgs = productKey.GetValue(LAUNCHED).ToString();
+            productKey.Close();
 
                 // set SU current directoy same as installation directory before launch SU again
                 // otherwise SU will fail to load libTvsu.dll

@@ -109,7 +109,10 @@ namespace Tvsu.UpdateHistory
             try
             {
                 ExportUpdateHistoryToTxt();
-                ExportTxtToWmi();
+                if (ExportTxtToWmi() != 0)
+                {
+                    throw new Exception("the export script is missing or failed");
+                }
                 TvsuLogger.Instance.Logger.Log(Tvt.Util.Log.Level.INFO, "Export update history to WMI success.");
             }
             catch (Exception ex)
@@ -145,6 +148,7 @@ namespace Tvsu.UpdateHistory
                 process.WaitForExit();
 
                 exitCode = process.ExitCode;
+                process.Close();
             }
 
             return exitCode;

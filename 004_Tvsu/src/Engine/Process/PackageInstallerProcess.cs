@@ -282,7 +282,7 @@ namespace Tvsu.Engine.Process
                     return;
                 }
 
-                if (bios == 0)
+                if (bios == 0 && reboot == 0)
                 {
                     Array.Copy(upds, 1, temp, 0, upds.Length - 1);
                     temp[upds.Length - 1] = upds[0];
@@ -357,14 +357,14 @@ namespace Tvsu.Engine.Process
         /// <summary>
         /// save the status of all the update list to db
         /// </summary>
-		private void SaveStatus()
+		private void SaveStatus(int next)
 		{
             logger.Info("Saving status of the updates for the reboot");
             DataBase database = DataBase.Instance;
 			
-			// Starts at index totalInstall and marks every later update INSTALL_AFTER_REBOOT, so
-			// the run after the reboot knows what is left.
-			for(int i = totalInstall; i < InstallUpdates.Count; i++)			
+			// Starts at index next, the update after the one that reboots, and marks it and every
+			// later update INSTALL_AFTER_REBOOT, so the run after the reboot knows what is left.
+			for(int i = next; i < InstallUpdates.Count; i++)			
 			{				
 				Update upd = (Update)this.InstallUpdates[i];				
 				database.ChangeStatus(upd,UpdateStatus.INSTALL_AFTER_REBOOT);
@@ -680,15 +680,15 @@ namespace Tvsu.Engine.Process
                 currentInstaller = inst;
                 // Before an installer that forces a reboot or shutdown runs, the remaining
                 // statuses and the Run key are saved so work can continue after restart. This is
-                // done only when totalInstall shows more updates to follow.
+                // done only when more updates follow in the list.
                 if (upd1.Package.Reboot != null)
                 {
                     if ((RebootType.Forced == upd1.Package.Reboot.Type) || (RebootType.Shutdown == upd1.Package.Reboot.Type))
                     {
-                        if (totalInstall < this.InstallUpdates.Count)
+                        if (i + 1 < this.InstallUpdates.Count)
                         {
                             logger.Logger.Log(TvtLogLevel.DEBUG, string.Format("********The package has reboot type forced or shutdown********"));
-                            SaveStatus();
+                            SaveStatus(i + 1);
                             WriteInRegistry();
                         }
                     }
@@ -1010,9 +1010,9 @@ namespace Tvsu.Engine.Process
         /// <param name="title"></param>
         private static void UpdateXML(string title)
         {
-            // Runs only when Major >= 6 and Minor >= 2. If the file is missing, nothing happens.
+            // Runs only from version 6.2 on. If the file is missing, nothing happens.
             // Any error while editing it is ignored.
-            if (System.Environment.OSVersion.Version.Major >= 6 && System.Environment.OSVersion.Version.Minor >= 2)
+            if (System.Environment.OSVersion.Version >= new Version(6, 2))
             {
                 string xmlFile = EnvironmentManager.GetAppDataFolder() + "sessionSE\\criticalupdates.xml";
                 if (!File.Exists(xmlFile))
