@@ -220,8 +220,7 @@ namespace ConfigScheduledTask
 
 		/// <summary>
 		/// Fills a fresh copy of the weekly template and leaves the shipped template unchanged. Any
-		/// failure is swallowed, so the following /Create uses whatever temp file is already on
-		/// disk, or fails if there is none.
+		/// failure is passed on to Main, as in the monthly path, so no schtasks call follows.
 		/// </summary>
 		private static void UpdateWeeklyXMLWithParam(string time, string date, string parameter)
 		{
@@ -249,7 +248,7 @@ namespace ConfigScheduledTask
 					xmlNamespaceManager.AddNamespace("ns", "http://schemas.microsoft.com/windows/2004/02/mit/task");
 					DayOfWeek dayOfWeek = DayOfWeek.Monday;
 					// A non-numeric day makes Convert.ToInt32 throw, which abandons the whole
-					// rewrite. A number outside 0 to 6 is replaced by Random.Next(1, 5), which
+					// command. A number outside 0 to 6 is replaced by Random.Next(1, 5), which
 					// gives 1 to 4, that is Monday to Thursday and never Friday.
 					if (Convert.ToInt32(date) > 6 || Convert.ToInt32(date) < 0)
 					{
@@ -280,6 +279,7 @@ namespace ConfigScheduledTask
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 
