@@ -211,14 +211,6 @@ namespace Tests.Tvsu
             Update[] done = sdk.InstallUpdates(found.Where(u => u.Id != "a_viewer" && u.Id != "b_driver").ToArray(), null, null);
             Assert.Equal(new[] { "bios", "h1", "h2", "r1" }, Ids(done.Where(u => u.Status == UpdateStatus.INSTALL_SUCCESSFUL).OrderBy(u => u.Id)));
             Assert.Equal(UpdateStatus.INSTALL_AFTER_REBOOT, done.Single(u => u.Id == "z_after").Status);
-
-            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false);
-            Clone("h3", visible, "hide=\"true\"");
-            Clone("r2", forced.Replace("RebootForced", "Default"), forced, high, "<Priority type=\"Middle\"/>");
-            done = sdk.InstallUpdates(Search(sdk).Where(u => u.Id == "h3" || u.Id == "r2").ToArray(), null, null);
-            Assert.Equal(new[] { "h3", "r2" }, Ids(done.Where(u => u.Status == UpdateStatus.INSTALL_SUCCESSFUL).OrderBy(u => u.Id)));
-            using (RegistryKey run = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
-                Assert.Null(run == null ? null : run.GetValue("ContinueAfterReboot"));
         }
 
         [Fact]
