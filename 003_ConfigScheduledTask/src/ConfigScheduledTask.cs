@@ -343,7 +343,7 @@ namespace ConfigScheduledTask
 					DateTime now = DateTime.Now;
 					DayOfWeek dayOfWeek = now.DayOfWeek;
 					int daysToAdd = 1;
-					DayOfWeek dayOfWeek2 = dayOfWeek;
+					DayOfWeek startDay = dayOfWeek;
 					// Friday and Saturday move to Monday. Sunday through Thursday move to the
 					// following day, because Sunday + 1 is Monday. Thursday becomes Friday with
 					// one day added.
@@ -351,30 +351,30 @@ namespace ConfigScheduledTask
 					{
 					case DayOfWeek.Friday:
 						daysToAdd = 3;
-						dayOfWeek2 = DayOfWeek.Monday;
+						startDay = DayOfWeek.Monday;
 						break;
 					case DayOfWeek.Saturday:
 						daysToAdd = 2;
-						dayOfWeek2 = DayOfWeek.Monday;
+						startDay = DayOfWeek.Monday;
 						break;
 					default:
-						dayOfWeek2 = dayOfWeek + 1;
+						startDay = dayOfWeek + 1;
 						break;
 					}
 					Random random = new Random();
 					// The upper bound of Random.Next is exclusive, so the hour is 9 to 17. Minutes
 					// and seconds come from the current time.
 					int hour = random.Next(9, 18);
-					DateTime dateTime = new DateTime(now.Year, now.Month, now.Day, hour, now.Minute, now.Second);
-					dateTime = dateTime.AddDays((double)daysToAdd);
+					DateTime startDate = new DateTime(now.Year, now.Month, now.Day, hour, now.Minute, now.Second);
+					startDate = startDate.AddDays(daysToAdd);
 					// For example, a run on a Friday at 14:05:30 that draws hour 11 starts the
 					// following Monday at 11:05:30 and ends 28 days later, at 11:05:30.
-					DateTime dateTime2 = dateTime.AddDays(28.0);
-					documentElement.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xmlNamespaceManager).InnerText = dateTime.ToString("s");
-					documentElement.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xmlNamespaceManager).InnerText = dateTime.ToString("s");
-					documentElement.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:EndBoundary", xmlNamespaceManager).InnerText = dateTime2.ToString("s");
+					DateTime endDate = startDate.AddDays(28);
+					documentElement.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xmlNamespaceManager).InnerText = startDate.ToString("s");
+					documentElement.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xmlNamespaceManager).InnerText = startDate.ToString("s");
+					documentElement.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:EndBoundary", xmlNamespaceManager).InnerText = endDate.ToString("s");
 					XmlNode xmlNode = documentElement.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:ScheduleByWeek", xmlNamespaceManager).FirstChild;
-					XmlElement newChild = xmlDocument.CreateElement(dayOfWeek2.ToString(), "http://schemas.microsoft.com/windows/2004/02/mit/task");
+					XmlElement newChild = xmlDocument.CreateElement(startDay.ToString(), "http://schemas.microsoft.com/windows/2004/02/mit/task");
 					xmlNode.RemoveAll();
 					xmlNode.AppendChild(newChild);
 					documentElement.SelectSingleNode("//ns:Task//ns:Actions//ns:Exec//ns:Command", xmlNamespaceManager).InnerText = "\"" + TVSUShimPath + "\"";
