@@ -18,11 +18,11 @@ namespace Tvt.XmlHelp
         [ThreadStatic]
         private static XmlElement xmlelem;
         /// <summary>
-        /// Lock guards the attribute-updating UpdateNode; Lock2 guards GetXmlElement, which the
-        /// other methods call while holding Lock or no lock at all.
+        /// UpdateNodeLock guards the attribute-updating UpdateNode; GetXmlElementLock guards
+        /// GetXmlElement, which the other methods call while holding UpdateNodeLock or no lock.
         /// </summary>
-        private static object Lock = new object();
-        private static object Lock2 = new object();
+        private static object UpdateNodeLock = new object();
+        private static object GetXmlElementLock = new object();
 
         private static string strXmlFileForEService = "";
         public static string StrXmlFileForEService
@@ -198,11 +198,11 @@ namespace Tvt.XmlHelp
 
                 foreach (KeyValuePair<string, string> item in SubNodes)
                 {
-                    XmlElement xe = XmlDoc.CreateElement(item.Key.ToString());
+                    XmlElement xe = XmlDoc.CreateElement(item.Key);
                     //子节点属性
                     if (SubNodesAtt != null)
                     {
-                        string key = item.Key.ToString();
+                        string key = item.Key;
 
                         if (SubNodesAtt.ContainsKey(key) && SubNodesAtt[key] != null)
                             SetAttributes(xe, SubNodesAtt[key]);
@@ -211,7 +211,7 @@ namespace Tvt.XmlHelp
                     // explicitly, which gives the same element.
                     if (item.Value != null && item.Value != "")
                     {
-                        xe.InnerText = item.Value.ToString();
+                        xe.InnerText = item.Value;
                     }
                     else if (item.Value == "")
                     {
@@ -266,8 +266,8 @@ namespace Tvt.XmlHelp
                     // Entries with a null key or value are skipped.
                     if (item.Key != null && item.Value != null)
                     {
-                        XmlAttribute xmlattr = xmldoc.CreateAttribute(item.Key.ToString());
-                        xmlattr.InnerText = item.Value.ToString();
+                        XmlAttribute xmlattr = xmldoc.CreateAttribute(item.Key);
+                        xmlattr.InnerText = item.Value;
                         // Appending an attribute whose name already exists on the element replaces
                         // the old one, so repeated keys never add duplicates.
                         xmlelem.Attributes.Append(xmlattr);
@@ -300,7 +300,7 @@ namespace Tvt.XmlHelp
                     // 3.属性的名字不能以“xml”（任意大小写的组合）开头，也不能使用冒号或者空格
                     if (item.Value != null)
                     {
-                        xe.SetAttribute(item.Key.ToString(), item.Value.ToString());
+                        xe.SetAttribute(item.Key, item.Value);
                     }
                 }
             }
@@ -316,16 +316,16 @@ namespace Tvt.XmlHelp
         public static bool UpdateNode(string FileName,string fatherNode,string childName, 
             string childAttkey, string childAttvalue, Dictionary<string, string> NewAttvalue,string NewInnerText)
         {
-            lock (Lock)
+            lock (UpdateNodeLock)
             {
                 try
                 {
                     xmldoc = new XmlDocument();
                     xmldoc.PreserveWhitespace = false;
                     xmldoc.XmlResolver = null;
-                    // Loading and saving the whole file under Lock keeps two UpdateNode calls in
-                    // this process from interleaving a read and a write; other processes are not
-                    // held off.
+                    // Loading and saving the whole file under UpdateNodeLock keeps two UpdateNode
+                    // calls in this process from interleaving a read and a write; other processes
+                    // are not held off.
                     xmldoc.Load(FileName);
 
                     XmlNode xn = xmldoc.SelectSingleNode(fatherNode);
@@ -355,7 +355,7 @@ namespace Tvt.XmlHelp
                         {
                             // Only existing attributes can be changed: a missing name gives a null
                             // indexer result and the call throws.
-                            xmlelem.Attributes[item.Key.ToString()].Value = item.Value.ToString();
+                            xmlelem.Attributes[item.Key].Value = item.Value;
                         }
                     }
 
@@ -438,8 +438,8 @@ namespace Tvt.XmlHelp
         public static XmlElement GetXmlElement(XmlNodeList childList, string fatherNode,
             string childName, string childAttkey, string childAttvalue)
         {
-            // Recursive calls re-enter Lock2 on the same thread, which Monitor allows.
-            lock (Lock2)
+            // Recursive calls re-enter GetXmlElementLock on the same thread, which Monitor allows.
+            lock (GetXmlElementLock)
             {
                 try
                 {
