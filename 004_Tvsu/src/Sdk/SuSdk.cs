@@ -109,7 +109,7 @@ namespace Tvsu.Sdk
           }
           catch (NullReferenceException e)
           {
-            System.Console.WriteLine(e.Message.ToString());
+            System.Console.WriteLine(e.Message);
           }
           return true;
         }
@@ -151,7 +151,7 @@ namespace Tvsu.Sdk
 
             try 
             { 
-                tvsuLogger.Severe("Application runs with the framework: " + System.Environment.Version.ToString()); 
+                tvsuLogger.Severe("Application runs with the framework: " + System.Environment.Version); 
             }
             catch (Exception ex)
             { 
@@ -329,9 +329,9 @@ namespace Tvsu.Sdk
             // Read from the registry
             string keyPath = PRODUCT_KEY;
             string valueName = "LastScanDate";
-            // This is a format pattern, not a value. With the invariant culture, a scan on 5 March
-            // at 14:07:09 is stored as "YYYY-03-05 14:07:09" for that year.
-            string value = "yyyy-MM-dd HH:mm:ss";
+            // With the invariant culture, a scan on 5 March at 14:07:09 is stored as
+            // "YYYY-03-05 14:07:09" for that year.
+            string format = "yyyy-MM-dd HH:mm:ss";
             RegistryKey hklm = Registry.LocalMachine;
             // Opened for writing under HKLM, which normally needs administrator rights. If it
             // cannot be opened it is created.
@@ -344,7 +344,7 @@ namespace Tvsu.Sdk
             if (key != null)
             {
                 // Modify "LASTSCANDATE"
-                key.SetValue(valueName, DateTime.Now.ToString(value, CultureInfo.InvariantCulture)); 
+                key.SetValue(valueName, DateTime.Now.ToString(format, CultureInfo.InvariantCulture)); 
                 key.Close();
             }
         }
@@ -909,13 +909,12 @@ namespace Tvsu.Sdk
          {
              // Reading UNC path from registry
              UNCAuthenticator unc = new UNCAuthenticator(appName, "//build");
-             string str1 = "";
-             string str2 = "";
-             str2 = env.NetworkShareFolder;
+             string registryShare = "";
+             string networkShareFolder = env.NetworkShareFolder;
 
              try
              {
-                 str1 = Read(UNC);
+                 registryShare = Read(UNC);
 
              }
              catch (Exception e)
@@ -925,18 +924,18 @@ namespace Tvsu.Sdk
 
              // Removig trailing '\' characters for comparison of folder values.
 
-             if (str1 == null || str2 == null)
+             if (registryShare == null || networkShareFolder == null)
                  return;
 
              // One trailing backslash is removed from each side so that "\\srv\share\" and
              // "\\srv\share" compare equal. The comparison is case-sensitive.
-             if (str2.EndsWith("\\"))
-                 str2 = str2.Substring(0, str2.Length - 1);
+             if (networkShareFolder.EndsWith("\\"))
+                 networkShareFolder = networkShareFolder.Substring(0, networkShareFolder.Length - 1);
 
-             if (str1.EndsWith("\\"))
-                 str1 = str1.Substring(0, str1.Length - 1);
+             if (registryShare.EndsWith("\\"))
+                 registryShare = registryShare.Substring(0, registryShare.Length - 1);
 
-             if (str2.Equals(str1))
+             if (networkShareFolder.Equals(registryShare))
              {
                  return; // If the folders are the same no reconnect is needed.
              }
@@ -944,7 +943,7 @@ namespace Tvsu.Sdk
              System.Environment.CurrentDirectory = EnvironmentManager.InstallDirectory;
              // Credentials are stored only for a real UNC path that starts with "\\" and that
              // differs from the path recorded in the registry.
-             if (str2.StartsWith("\\\\"))
+             if (networkShareFolder.StartsWith("\\\\"))
              {
                  unc.StoreCredentials("", "");
              }
