@@ -166,7 +166,7 @@ namespace Tvsu.Environment {
         /// Shared static result, reset on every call; when the value exists but the query returns
         /// null, null is returned.
         /// </summary>
-        private static String[] val1;
+        private static String[] multiStringVal;
         /// <summary>
         /// get the regisry key string value
         /// </summary>
@@ -176,7 +176,7 @@ namespace Tvsu.Environment {
         /// <returns>return a SZM registry value</returns>
         public static String[] getRegistryValueSZM(String root, String key, String field)
         {
-            val1 = null;
+            multiStringVal = null;
             bool success = false;
 
             try
@@ -197,7 +197,7 @@ namespace Tvsu.Environment {
                         val = System.Text.Encoding.Default.GetString(bytevalue);
                         // A multi-string is NUL-separated and ends in a double NUL; trimming first
                         // stops empty trailing entries, e.g. "a\0b\0\0" gives ["a","b"].
-                        val1 = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
+                        multiStringVal = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
                     }
                 }
                 else
@@ -211,7 +211,7 @@ namespace Tvsu.Environment {
                         if (bytevalue != null)
                         {
                             val = System.Text.Encoding.Default.GetString(bytevalue);
-                            val1 = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
+                            multiStringVal = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
                         }
                     }
                 }
@@ -229,7 +229,7 @@ namespace Tvsu.Environment {
                 throw err;
             }
 
-            return val1;
+            return multiStringVal;
         }
 
         /// <summary>
@@ -412,11 +412,11 @@ namespace Tvsu.Environment {
                         val[0] = 0;
                     }
 
-                    RegistryKey subkey2 = rk.OpenSubKey(key, true);
-                    if (subkey2 != null)
+                    RegistryKey writableSubkey = rk.OpenSubKey(key, true);
+                    if (writableSubkey != null)
                     {
-                        subkey2.SetValue(field, val);
-                        subkey2.Close();
+                        writableSubkey.SetValue(field, val);
+                        writableSubkey.Close();
                     }
                     subkey.Close();
                 }
@@ -429,11 +429,11 @@ namespace Tvsu.Environment {
                         val[0] = 0;
                     }
 
-                    RegistryKey subkey2 = rk.OpenSubKey(key, true);
-                    if (subkey2 != null)
+                    RegistryKey writableSubkey = rk.OpenSubKey(key, true);
+                    if (writableSubkey != null)
                     {
-                        subkey2.SetValue(field, val);
-                        subkey2.Close();
+                        writableSubkey.SetValue(field, val);
+                        writableSubkey.Close();
                     }
                 }
                 rk.Close();
