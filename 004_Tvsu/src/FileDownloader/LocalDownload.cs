@@ -74,16 +74,16 @@ namespace Tvsu.FileDownloader
                 }
                 // Applying GetDirectoryName twice gives the grandparent of the server file, e.g.
                 // \\srv\repo\pkg\a.exe gives \\srv\repo.
-                string text = Path.GetDirectoryName((fileInfo.Bean as Tvt.FileDownloader.FileToDownloadBean).ServerPath);
-                text = Path.GetDirectoryName(text);
+                string repositoryPath = Path.GetDirectoryName(fileInfo.Bean.ServerPath);
+                repositoryPath = Path.GetDirectoryName(repositoryPath);
 
                 // An explicit repository location takes priority over the path worked out from the
                 // server path.
-                if ((fileInfo.Bean as Tvt.FileDownloader.FileToDownloadBean).RepositoryLocation != string.Empty)
+                if (fileInfo.Bean.RepositoryLocation != string.Empty)
                 {
-                    text = (fileInfo.Bean as Tvt.FileDownloader.FileToDownloadBean).RepositoryLocation;
+                    repositoryPath = fileInfo.Bean.RepositoryLocation;
                 }
-                if (!Directory.Exists(text))
+                if (!Directory.Exists(repositoryPath))
                 {
                     try
                     {
@@ -92,13 +92,13 @@ namespace Tvsu.FileDownloader
                         if (unc != null)
                         {
                             unc.Disconnect();
-                            logger.Info("Starting to connect to: " + text);
-                            unc.Connect(text);
+                            logger.Info("Starting to connect to: " + repositoryPath);
+                            unc.Connect(repositoryPath);
                         }
                     }
                     catch (Exception)
                     {
-                        logger.Info("Failed to connect to Repository: " + text);
+                        logger.Info("Failed to connect to Repository: " + repositoryPath);
                         // NotFoundAlready stops the outer catch from overwriting the status with
                         // Failed.
                         fileInfo.DlStatus = FileDownloadStatus.NotFoundAlready;
@@ -109,14 +109,14 @@ namespace Tvsu.FileDownloader
                         throw new Tvt.FileDownloader.ConnectException("Failed to connect to Local Repository.");
                     }
                 }
-                if (!File.Exists((fileInfo.Bean as Tvt.FileDownloader.FileToDownloadBean).ServerPath))
+                if (!File.Exists(fileInfo.Bean.ServerPath))
                 {
                     fileInfo.DlStatus = FileDownloadStatus.NotFoundAlready;
                     if (downDelegate != null && !this.cancel)
                     {
                         downDelegate.Invoke(fileInfo.DownloadSize);
                     }
-                    logger.Info("Failed to find the file from server: " + (fileInfo.Bean as Tvt.FileDownloader.FileToDownloadBean).ServerPath);
+                    logger.Info("Failed to find the file from server: " + fileInfo.Bean.ServerPath);
                     throw new Exception("the file does not exist int the server path");
                 }
                 fileInfo.Begin();
@@ -126,18 +126,18 @@ namespace Tvsu.FileDownloader
                     {
                         // A non-numeric setting throws here and fails the download; zero or
                         // negative values keep the current block size.
-                        int num = int.Parse(LocalDownload.em.LocalRepositoryBlockSize);
-                        if (num > 0)
+                        int blockSize = int.Parse(LocalDownload.em.LocalRepositoryBlockSize);
+                        if (blockSize > 0)
                         {
-                            this.BlockSize = num;
+                            this.BlockSize = blockSize;
                         }
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                logger.Info("some error were found in LocalDownload.Init function", ex2);
-                throw ex2;
+                logger.Info("some error were found in LocalDownload.Init function", ex);
+                throw ex;
             }
         }
         private bool IsCancel(FileDownloadInfo fileInfo)
@@ -188,8 +188,8 @@ namespace Tvsu.FileDownloader
             }
             FileStream dest = null;
             FileStream src = null;
-            BinaryWriter objw = null;
-            BinaryReader objr = null;
+            BinaryWriter writer = null;
+            BinaryReader reader = null;
             try
             {
                 try
@@ -216,36 +216,36 @@ namespace Tvsu.FileDownloader
                                 }
                             }
 
-                            src = new FileStream((fileInfo.Bean as FileToDownloadBean).ServerPath, FileMode.Open, FileAccess.Read);
+                            src = new FileStream(fileInfo.Bean.ServerPath, FileMode.Open, FileAccess.Read);
 
                             // Both streams seek to the bytes already copied, so an interrupted
                             // copy resumes rather than restarting; DownloadSize is the resume
                             // offset.
                             src.Seek(fileInfo.DownloadSize, SeekOrigin.Begin);
-                            objr = new BinaryReader(src);
+                            reader = new BinaryReader(src);
                             if (!this.IsCancel(fileInfo))
                             {
                                 // OpenOrCreate keeps the partial temp file so the resume offset
                                 // lines up with data already written.
                                 dest = new FileStream(fileInfo.TempFilePath, FileMode.OpenOrCreate, FileAccess.Write);
                                 dest.Seek(fileInfo.DownloadSize, SeekOrigin.Begin);
-                                objw = new BinaryWriter(dest);
+                                writer = new BinaryWriter(dest);
                                 if (!this.IsCancel(fileInfo))
                                 {
-                                    byte[] by = objr.ReadBytes(this.BlockSize);
+                                    byte[] block = reader.ReadBytes(this.BlockSize);
                                     if (!this.IsCancel(fileInfo))
                                     {
                                         // ReadBytes returns an empty array at end of file, which
                                         // ends the loop; the cancel flag is checked around every
                                         // block.
-                                        while (by.Length != 0)
+                                        while (block.Length != 0)
                                         {
                                             if (this.IsCancel(fileInfo))
                                             {
                                                 break;
                                             }
-                                            objw.Write(by);
-                                            fileInfo.DownloadSize += (long)by.Length;
+                                            writer.Write(block);
+                                            fileInfo.DownloadSize += block.Length;
                                             if (downDelegate != null && !this.cancel)
                                             {
                                                 downDelegate.Invoke(fileInfo.DownloadSize);
@@ -254,7 +254,7 @@ namespace Tvsu.FileDownloader
                                             {
                                                 break;
                                             }
-                                            by = objr.ReadBytes(this.BlockSize);
+                                            block = reader.ReadBytes(this.BlockSize);
                                             if (this.IsCancel(fileInfo))
                                             {
                                                 break;
@@ -283,9 +283,9 @@ namespace Tvsu.FileDownloader
             }
             finally
             {
-                if (objw != null)
+                if (writer != null)
                 {
-                    objw.Close();
+                    writer.Close();
                 }
                 if (src != null)
                 {
@@ -295,9 +295,9 @@ namespace Tvsu.FileDownloader
                 {
                     dest.Close();
                 }
-                if (objr != null)
+                if (reader != null)
                 {
-                    objr.Close();
+                    reader.Close();
                 }
                 if (fileInfo != null)
                 {
@@ -320,20 +320,19 @@ namespace Tvsu.FileDownloader
             }
             FileStream dest = null;
             FileStream src = null;
-            BinaryWriter objw = null;
-            BinaryReader objr = null;
+            BinaryWriter writer = null;
+            BinaryReader reader = null;
             try
             {
-                if (!this.IsCancel(fileInfo) && !this.IsCancel(fileInfo))
+                if (!this.IsCancel(fileInfo))
                 {
-                    FileToDownloadBean bean = new FileToDownloadBean();
-                    bean = (fileInfo.Bean as FileToDownloadBean);
-                    string text = Path.GetDirectoryName(bean.LocalPath);
-                    logger.Info("file download directory is:" + text);
-                    if (!Directory.Exists(text))
+                    FileToDownloadBean bean = fileInfo.Bean;
+                    string localDirectory = Path.GetDirectoryName(bean.LocalPath);
+                    logger.Info("file download directory is:" + localDirectory);
+                    if (!Directory.Exists(localDirectory))
                     {
-                        logger.Info(text + "not exist, create");
-                        Directory.CreateDirectory(text);
+                        logger.Info(localDirectory + "not exist, create");
+                        Directory.CreateDirectory(localDirectory);
                     }
                     UNCRemoting.Connector connector = UNCAuthenticator.UNCConnector;
                     try
@@ -348,7 +347,7 @@ namespace Tvsu.FileDownloader
                         unc.Connect(bean.RepositoryLocation);
                         connector.DoEvent(UNCAction.DOWNLOAD, bean);
                     }
-                    UNCRemoting.DownloadStatus dsta = (UNCRemoting.DownloadStatus)connector.Current;
+                    UNCRemoting.DownloadStatus downloadStatus = (UNCRemoting.DownloadStatus)connector.Current;
                     // The connector wrote the file to TempLocalPath, so the resume info and
                     // partial temp file of the block copy are discarded before it is moved into
                     // LocalPath.
@@ -368,7 +367,7 @@ namespace Tvsu.FileDownloader
 
                         if (downDelegate != null && !this.cancel)
                         {
-                            downDelegate.Invoke(dsta.DownloadSize);
+                            downDelegate.Invoke(downloadStatus.DownloadSize);
                         }
 
                         if (!this.IsCancel(fileInfo))
@@ -378,20 +377,20 @@ namespace Tvsu.FileDownloader
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 if (fileInfo.DlStatus != FileDownloadStatus.NotFoundAlready)
                 {
-                    logger.Info("the file did not download, some error were found", ex2);
+                    logger.Info("the file did not download, some error were found", ex);
                     fileInfo.DlStatus = FileDownloadStatus.Failed;
                 }
-                throw ex2;
+                throw ex;
             }
             finally
             {
-                if (objw != null)
+                if (writer != null)
                 {
-                    objw.Close();
+                    writer.Close();
                 }
                 if (src != null)
                 {
@@ -401,9 +400,9 @@ namespace Tvsu.FileDownloader
                 {
                     dest.Close();
                 }
-                if (objr != null)
+                if (reader != null)
                 {
-                    objr.Close();
+                    reader.Close();
                 }
                 if (fileInfo != null)
                 {
@@ -423,14 +422,14 @@ namespace Tvsu.FileDownloader
         public void StartDownload(FileDownloadInfo fileInfo, downloadingDelegate downDelegate)
         {
             //not a unc file and unc file don't support in case limit user download unc and fresh installation
-            if ((fileInfo.Bean as FileToDownloadBean).RepositoryLocation.StartsWith(@"\\"))
+            if (fileInfo.Bean.RepositoryLocation.StartsWith(@"\\"))
             {
                 bool connectedByUncConnector = false;
                 if (UNCAuthenticator.ConnectStatusTable != null && UNCAuthenticator.ConnectStatusTable.Count > 0)
                 {
                     // The table is indexed by the exact repository location; a location missing
                     // from it was not connected through the connector.
-                    connectedByUncConnector = true.Equals(UNCAuthenticator.ConnectStatusTable[(fileInfo.Bean as FileToDownloadBean).RepositoryLocation]);
+                    connectedByUncConnector = true.Equals(UNCAuthenticator.ConnectStatusTable[fileInfo.Bean.RepositoryLocation]);
                 }
 
                 if (connectedByUncConnector)
@@ -441,7 +440,7 @@ namespace Tvsu.FileDownloader
                 else if ((!string.IsNullOrEmpty(System.Environment.UserName)) && System.Environment.UserName.Contains("evritra_tmp"))
                 {
                     Connector connector = UNCAuthenticator.UNCConnector;
-                    connector.DoEvent(UNCAction.PINGUNC, (fileInfo.Bean as FileToDownloadBean).RepositoryLocation);
+                    connector.DoEvent(UNCAction.PINGUNC, fileInfo.Bean.RepositoryLocation);
                     GeneralStatus connStatus = (GeneralStatus)connector.Current;
                     if (connStatus.IsSuccess)
                     {
@@ -477,7 +476,7 @@ namespace Tvsu.FileDownloader
                 GeneralDownload(fileInfo, downDelegate);
             }
 
-            logger.Logger.Log(Tvt.Util.Log.Level.INFO, "download file: " + (fileInfo.Bean as FileToDownloadBean).ServerPath + "connectFromConnector: " + UNCAuthenticator.ConnectFromConnector.ToString() +
+            logger.Logger.Log(Tvt.Util.Log.Level.INFO, "download file: " + fileInfo.Bean.ServerPath + "connectFromConnector: " + UNCAuthenticator.ConnectFromConnector.ToString() +
                 "connectFromMapDrv: " + UNCAuthenticator.ConnectFromMapDrv.ToString());
         }
     }
