@@ -90,11 +90,11 @@ namespace Tvsu.Gur
             {
                 // Only the first token ending in ".exe" is taken. If there is none, filename stays
                 // empty and the timeout handler stops nothing.
-                foreach (string temp in splittedCmdLine)
+                foreach (string token in splittedCmdLine)
                 {
-                    if (temp.ToLowerInvariant().EndsWith(".exe"))
+                    if (token.ToLowerInvariant().EndsWith(".exe"))
                     {
-                        filename = temp;
+                        filename = token;
                         break;
                     }
                 }
@@ -191,9 +191,9 @@ namespace Tvsu.Gur
 
                     // The run passes if its return code equals any value parsed from
                     // expectedReturnCode. An empty list leaves result false.
-                    foreach (long temp in StringUtilities.ExtractDataFromRCString(expectedReturnCode))
+                    foreach (long code in StringUtilities.ExtractDataFromRCString(expectedReturnCode))
                     {
-                        if (temp == retCD)
+                        if (code == retCD)
                         {
                             result = true;
                             break;
@@ -290,7 +290,7 @@ namespace Tvsu.Gur
             startProc.WindowStyle = ProcessWindowStyle.Hidden;
             newProc.StartInfo = startProc;
 
-            Console.WriteLine("\n\nFileName Path: {0}\n\n", newProc.StartInfo.FileName.ToString());
+            Console.WriteLine("\n\nFileName Path: {0}\n\n", newProc.StartInfo.FileName);
 
             newProc.Start();
 
@@ -436,14 +436,14 @@ namespace Tvsu.Gur
 
                         TimeSpan timezoneFrom = new TimeSpan(timeZone[0], 0, 0);
                         TimeSpan timezoneTo = new TimeSpan(timeZone[1], 0, 0);
-                        DateTime retyrnDateFrom = exeFile.LastWriteTimeUtc.Add(timezoneFrom);
-                        DateTime retyrnDateTo = exeFile.LastWriteTimeUtc.Add(timezoneTo);
+                        DateTime finalDateFrom = exeFile.LastWriteTimeUtc.Add(timezoneFrom);
+                        DateTime finalDateTo = exeFile.LastWriteTimeUtc.Add(timezoneTo);
 
                         // BT is strict at both ends: the shifted file time must be after midnight
                         // of the From date and before midnight of the To date. A file written
                         // during the To day itself therefore fails, and each end uses its own
                         // time-zone shift.
-                        if (DateTime.Compare(retyrnDateFrom, dateFrom) > 0 && DateTime.Compare(retyrnDateTo, dateTo) < 0)
+                        if (DateTime.Compare(finalDateFrom, dateFrom) > 0 && DateTime.Compare(finalDateTo, dateTo) < 0)
                             result = true;
 
                         logger.Logger.Log(Tvt.Util.Log.Level.INFO, "\nFile Date:     " + exeFile.LastWriteTime.Year + "-" + exeFile.LastWriteTime.Month + "-" + exeFile.LastWriteTime.Day
@@ -717,14 +717,14 @@ namespace Tvsu.Gur
             bool result = false;
             ulong free = 0;
 
-            // strOperator holds the caller's original text, untrimmed, and is used only for
+            // freeSpaceInput holds the caller's original text, untrimmed, and is used only for
             // logging.
-            string strOperator = freeSpace;
+            string freeSpaceInput = freeSpace;
             if (operatorFS == null || operatorFS == "") return false;
             if (freeSpace == null || freeSpace == "") return false;
             freeSpace = freeSpace.Trim();
 
-            string sFreeMomery = "";
+            string sFreeSpace = "";
             bool queryFreeDone = false;
 
             int retryQuery = 0;
@@ -748,7 +748,7 @@ namespace Tvsu.Gur
                                 {
                                     // FreeSpace is given in bytes and converted to whole MB,
                                     // rounded down. For example, 2147483648 bytes gives 2048.
-                                    sFreeMomery = (ulong.Parse(logical["FreeSpace"].ToString()) / 1024 / 1024).ToString();
+                                    sFreeSpace = (ulong.Parse(logical["FreeSpace"].ToString()) / 1024 / 1024).ToString();
                                     queryFreeDone = true;
                                     break;
                                 }
@@ -765,7 +765,7 @@ namespace Tvsu.Gur
                     }
 
                     // If no primary-partition logical disk was found, the result is false.
-                    if (sFreeMomery == "")
+                    if (sFreeSpace == "")
                         return false;
 
                     if (freeSpace.ToUpper().EndsWith("MB"))
@@ -792,24 +792,24 @@ namespace Tvsu.Gur
                     {
                         case "GT":
                             {
-                                if (ulong.Parse(sFreeMomery) > free)
+                                if (ulong.Parse(sFreeSpace) > free)
                                     result = true;
                                 break;
                             }
                         case "LT":
                             {
-                                if (ulong.Parse(sFreeMomery) < free)
+                                if (ulong.Parse(sFreeSpace) < free)
                                     result = true;
                                 break;
                             }
                         case "EQ":
                             {
-                                if (ulong.Parse(sFreeMomery) == free)
+                                if (ulong.Parse(sFreeSpace) == free)
                                     result = true;
                                 break;
                             }
                     }
-                    logger.Logger.Log(Tvt.Util.Log.Level.INFO, "\nActual Free Space: " + sFreeMomery + "MB\nFree Space Input:  " + strOperator + "\nOperator: " + operatorFS + "\nResult: " + result);
+                    logger.Logger.Log(Tvt.Util.Log.Level.INFO, "\nActual Free Space: " + sFreeSpace + "MB\nFree Space Input:  " + freeSpaceInput + "\nOperator: " + operatorFS + "\nResult: " + result);
 
                 }
                 catch (System.Exception e)
@@ -846,10 +846,10 @@ namespace Tvsu.Gur
         public static bool evalMemDetect(string operatorMD, string memorySize)
         {
             bool result = false;
-            ulong actualMemSize = 0;
+            ulong requestedMemSize = 0;
             string operatorInputMemSize = memorySize;
 
-            ulong otherMem = 0;
+            ulong installedMem = 0;
 
             if (operatorMD == null || operatorMD == "") return false;
             if (memorySize == null || memorySize == "") return false;
@@ -867,26 +867,24 @@ namespace Tvsu.Gur
                         // Installed memory is the sum of the Capacity values of all modules, each
                         // rounded down to whole MB before adding. For example, two 4294967296-byte
                         // modules give 8192.
-                        otherMem = otherMem + ulong.Parse(tempMemClass["Capacity"].ToString()) / 1024 / 1024;
+                        installedMem = installedMem + ulong.Parse(tempMemClass["Capacity"].ToString()) / 1024 / 1024;
                     }
                 }
 
                 // If WMI reports no capacity, the result is false whatever the operator.
-                if (otherMem == 0)
+                if (installedMem == 0)
                     return false;
 
                 if (memorySize.ToUpper().EndsWith("MB"))
                 {
                     memorySize = memorySize.Substring(0, memorySize.Length - 2);
-                    actualMemSize = ulong.Parse(memorySize);
+                    requestedMemSize = ulong.Parse(memorySize);
                 }
                 else if (memorySize.ToUpper().EndsWith("GB"))
                 {
                     memorySize = memorySize.Substring(0, memorySize.Length - 2);
-                    // "GB" is converted to MB by multiplying by 1024, as in evalFreeSpace. Note
-                    // that actualMemSize holds the requested size here, and otherMem holds the
-                    // installed memory.
-                    actualMemSize = ulong.Parse(memorySize) * 1024;
+                    // "GB" is converted to MB by multiplying by 1024, as in evalFreeSpace.
+                    requestedMemSize = ulong.Parse(memorySize) * 1024;
                 }
                 else
                 {
@@ -897,24 +895,24 @@ namespace Tvsu.Gur
                 {
                     case "GT":
                         {
-                            if (otherMem > actualMemSize)
+                            if (installedMem > requestedMemSize)
                                 result = true;
                             break;
                         }
                     case "LT":
                         {
-                            if (otherMem < actualMemSize)
+                            if (installedMem < requestedMemSize)
                                 result = true;
                             break;
                         }
                     case "EQ":
                         {
-                            if (otherMem == actualMemSize)
+                            if (installedMem == requestedMemSize)
                                 result = true;
                             break;
                         }
                 }
-                logger.Logger.Log(Tvt.Util.Log.Level.INFO, "\nActual Memory Size: " + otherMem + "MB\nMemory Size Input:  " + operatorInputMemSize + "\nOperator: " + operatorMD + "\nResult: " + result);
+                logger.Logger.Log(Tvt.Util.Log.Level.INFO, "\nActual Memory Size: " + installedMem + "MB\nMemory Size Input:  " + operatorInputMemSize + "\nOperator: " + operatorMD + "\nResult: " + result);
             }
             catch (System.Exception e)
             {
