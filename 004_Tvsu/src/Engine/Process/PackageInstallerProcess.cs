@@ -401,12 +401,12 @@ namespace Tvsu.Engine.Process
 			// folder. Copy failures are ignored.
 			if (Tvsu.Util.Tools.IsWin8())
 			{
-                string s = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Microsoft\\Windows\\Start Menu\\Programs\\Startup\\ShowDesktop.scf");
-				if (!File.Exists(s))
+                string rebootStartUpFile = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Microsoft\\Windows\\Start Menu\\Programs\\Startup\\ShowDesktop.scf");
+				if (!File.Exists(rebootStartUpFile))
 				{
 					try
 					{
-						Tvt.Util.DiskUtilities.CopyFile(EnvironmentManager.InstallDirectory + "\\ShowDesktop.scf", s);
+						Tvt.Util.DiskUtilities.CopyFile(EnvironmentManager.InstallDirectory + "\\ShowDesktop.scf", rebootStartUpFile);
 					}
 					catch (System.Exception e)
 					{
@@ -663,27 +663,26 @@ namespace Tvsu.Engine.Process
                     }
                     return;
                 }
-                Update upd1 = (Update)this.InstallUpdates[i];
                 // Hidden packages are installed but not counted or named in progress, matching
                 // CountUpdateToShow.
-                if (!upd1.Package.Hide)
+                if (!eachupdate.Package.Hide)
                 {
                     totalInstall++;
-                    currentUpdateName = upd1.Title;
+                    currentUpdateName = eachupdate.Title;
                 }
                 else
                 {
                     currentUpdateName = "";
                 }
-                upd1.InstallDate = DateTime.Now.Ticks;
-                GenericPackageInstaller inst = GenericPackageInstallerFactory.GetInstaller(upd1);
+                eachupdate.InstallDate = DateTime.Now.Ticks;
+                GenericPackageInstaller inst = GenericPackageInstallerFactory.GetInstaller(eachupdate);
                 currentInstaller = inst;
                 // Before an installer that forces a reboot or shutdown runs, the remaining
                 // statuses and the Run key are saved so work can continue after restart. This is
                 // done only when more updates follow in the list.
-                if (upd1.Package.Reboot != null)
+                if (eachupdate.Package.Reboot != null)
                 {
-                    if ((RebootType.Forced == upd1.Package.Reboot.Type) || (RebootType.Shutdown == upd1.Package.Reboot.Type))
+                    if ((RebootType.Forced == eachupdate.Package.Reboot.Type) || (RebootType.Shutdown == eachupdate.Package.Reboot.Type))
                     {
                         if (i + 1 < this.InstallUpdates.Count)
                         {
@@ -699,34 +698,34 @@ namespace Tvsu.Engine.Process
                 {
                     // Preloaded updates run from ServerURL. Downloaded ones run from their
                     // LocalPath. The installer runs in this working directory.
-                    if (upd1.RepositoryType == RepositoryTypes.PRELOAD)
+                    if (eachupdate.RepositoryType == RepositoryTypes.PRELOAD)
                     {
-                        System.Environment.CurrentDirectory = upd1.ServerURL;
+                        System.Environment.CurrentDirectory = eachupdate.ServerURL;
                     }
                     else
                     {
-                        string repositoryAndUpdateFolder = upd1.LocalPath;
+                        string repositoryAndUpdateFolder = eachupdate.LocalPath;
                         System.Environment.CurrentDirectory = repositoryAndUpdateFolder;
                     }
-                    if (upd1.Detector.CoreqUpdates != null)
+                    if (eachupdate.Detector.CoreqUpdates != null)
                     {
                         // CleanRegistry undoes any Run key written above for this update, because
                         // it will not be installed.
-                        if (CoreqInstallFailed(upd1.Detector.CoreqUpdates))
+                        if (CoreqInstallFailed(eachupdate.Detector.CoreqUpdates))
                         {
                             CleanRegistry();
-                            database.ChangeStatus(upd1, UpdateStatus.INSTALL_FAILED);
-                            database.ChangeInstallDate(upd1);
-                            this.updatetasklistdatabase.ChangeUpdateTaskStatus(upd1.Package.Id, UpdateTaskStatus.installfailed);
-                            uhm.SaveUpdateHistory(upd1, "InstallFailed", "");
-                            logger.Logger.Log(TvtLogLevel.DEBUG, string.Format("Because coreq update installation failed, Update {0} installation failed", upd1.Title));
+                            database.ChangeStatus(eachupdate, UpdateStatus.INSTALL_FAILED);
+                            database.ChangeInstallDate(eachupdate);
+                            this.updatetasklistdatabase.ChangeUpdateTaskStatus(eachupdate.Package.Id, UpdateTaskStatus.installfailed);
+                            uhm.SaveUpdateHistory(eachupdate, "InstallFailed", "");
+                            logger.Logger.Log(TvtLogLevel.DEBUG, string.Format("Because coreq update installation failed, Update {0} installation failed", eachupdate.Title));
                             continue;
                         }
-                        else if (CoreqHasRebootDelayed(upd1.Detector.CoreqUpdates))
+                        else if (CoreqHasRebootDelayed(eachupdate.Detector.CoreqUpdates))
                         {
                             DataBase database = DataBase.Instance;
-                            database.ChangeStatus(upd1, UpdateStatus.INSTALL_AFTER_REBOOT);
-                            uhm.SaveUpdateHistory(upd1, "NotInstalled", "");
+                            database.ChangeStatus(eachupdate, UpdateStatus.INSTALL_AFTER_REBOOT);
+                            uhm.SaveUpdateHistory(eachupdate, "NotInstalled", "");
                             WriteInRegistry();
                             continue;
                         }
@@ -735,12 +734,12 @@ namespace Tvsu.Engine.Process
                     // this installer.
                     ExitWindows.BNeedReboot = false;
                     ArrayList paths = new ArrayList();
-                    FillArrayList(paths, upd1);
-                    String tuname = upd1.Title;
-                    String tid = upd1.Id;
+                    FillArrayList(paths, eachupdate);
+                    String tuname = eachupdate.Title;
+                    String tid = eachupdate.Id;
                     String tSeverityType = "";
 
-                    switch (upd1.Package.Severity.Type)
+                    switch (eachupdate.Package.Severity.Type)
                     {
                         case SeverityType.Critical:
                             tSeverityType = "Critical"; IsCritical = true;
@@ -751,26 +750,26 @@ namespace Tvsu.Engine.Process
                     }
                     // Success is written before the installer runs. The failure branch overwrites
                     // it, and after a forced reboot the stored status stays successful.
-                    database.ChangeStatus(upd1, UpdateStatus.INSTALL_SUCCESSFUL);
-                    database.ChangeInstallDate(upd1);
-                    this.updatetasklistdatabase.ChangeUpdateTaskStatus(upd1.Package.Id, UpdateTaskStatus.installing);
+                    database.ChangeStatus(eachupdate, UpdateStatus.INSTALL_SUCCESSFUL);
+                    database.ChangeInstallDate(eachupdate);
+                    this.updatetasklistdatabase.ChangeUpdateTaskStatus(eachupdate.Package.Id, UpdateTaskStatus.installing);
 
                     int iRet = Int32.MinValue;
                     EnvironmentManager.Instance.IsInstallerExecuted = false;
                     EnvironmentManager.Instance.InstallerName = string.Empty;
                     EnvironmentManager.Instance.InstallResultDesc = string.Empty;
-                    if (upd1.GetInstallCommands != null &&
-                        !string.IsNullOrEmpty(upd1.GetInstallCommands.InstallCommand))
+                    if (eachupdate.GetInstallCommands != null &&
+                        !string.IsNullOrEmpty(eachupdate.GetInstallCommands.InstallCommand))
                     {
-                        EnvironmentManager.Instance.InstallerName = upd1.GetInstallCommands.InstallCommand;
+                        EnvironmentManager.Instance.InstallerName = eachupdate.GetInstallCommands.InstallCommand;
                     }
                     // For reboot or shutdown packages, success history is saved before running,
                     // because the machine may restart before this method continues.
-                    if (upd1.Package.Reboot != null)
+                    if (eachupdate.Package.Reboot != null)
                     {
-                        if (RebootType.Forced == upd1.Package.Reboot.Type || RebootType.Shutdown == upd1.Package.Reboot.Type)
+                        if (RebootType.Forced == eachupdate.Package.Reboot.Type || RebootType.Shutdown == eachupdate.Package.Reboot.Type)
                         {
-                            uhm.SaveUpdateHistory(upd1, "InstallSuccess", "");
+                            uhm.SaveUpdateHistory(eachupdate, "InstallSuccess", "");
                             if (EnvironmentManager.ExportToWmi)
                             {
                                 uhm.ExportUpdateHistoryToWmi();
@@ -779,20 +778,20 @@ namespace Tvsu.Engine.Process
                     }
                     if (inst.InstallUpdate(ref iRet))
                     {
-                        if (SeverityType.BIOS != upd1.Package.Severity.Type)
+                        if (SeverityType.BIOS != eachupdate.Package.Severity.Type)
                         {
-                            string strVer = upd1.GetDetectVersion();
+                            string strVer = eachupdate.GetDetectVersion();
                             string strVers = String.Empty == strVer ? "none" : strVer;
-                            strVers = strVers + "," + upd1.Package.Version;
+                            strVers = strVers + "," + eachupdate.Package.Version;
                             MetricCollection.InstallUpdate(MetricCollection.LaunchMode, tid,
                                 tuname, tSeverityType, "success",
-                                upd1.RepositoryType.ToString(), strVers, tempUsername, "true","");
+                                eachupdate.RepositoryType.ToString(), strVers, tempUsername, "true","");
                         }
                         if (IsCritical == true)
                         {
                             UpdateXML(tuname);
                         }
-                        logger.Logger.Log(TvtLogLevel.DEBUG, string.Format("Update {0} was installed successfully", upd1.Title));
+                        logger.Logger.Log(TvtLogLevel.DEBUG, string.Format("Update {0} was installed successfully", eachupdate.Title));
                         // When the original directory is a UNC path that cannot be reached, the
                         // share is reconnected before it is restored.
                         if (startUpFolder.StartsWith(@"\") && !Directory.Exists(startUpFolder))
@@ -802,12 +801,12 @@ namespace Tvsu.Engine.Process
                         }
                         System.Environment.CurrentDirectory = startUpFolder;
                         // Only runs after success. Files listed by FillArrayList are kept.
-                        CleanFolder(upd1.LocalPath, paths);
-                        this.updatetasklistdatabase.ChangeUpdateTaskStatus(upd1.Package.Id, UpdateTaskStatus.installed);
-                        uhm.SaveUpdateHistory(upd1, "InstallSuccess", "");
-                        if (upd1.Package.Reboot != null)
+                        CleanFolder(eachupdate.LocalPath, paths);
+                        this.updatetasklistdatabase.ChangeUpdateTaskStatus(eachupdate.Package.Id, UpdateTaskStatus.installed);
+                        uhm.SaveUpdateHistory(eachupdate, "InstallSuccess", "");
+                        if (eachupdate.Package.Reboot != null)
                         {
-                            if ((RebootType.Forced == upd1.Package.Reboot.Type) || (RebootType.Shutdown == upd1.Package.Reboot.Type))
+                            if ((RebootType.Forced == eachupdate.Package.Reboot.Type) || (RebootType.Shutdown == eachupdate.Package.Reboot.Type))
                             {
                                 // After a successful reboot or shutdown package the loop stops.
                                 // The remaining updates were already saved as
@@ -832,18 +831,18 @@ namespace Tvsu.Engine.Process
                     }
                     else
                     {
-                        if (SeverityType.BIOS != upd1.Package.Severity.Type)
+                        if (SeverityType.BIOS != eachupdate.Package.Severity.Type)
                         {
-                            string strVer = upd1.GetDetectVersion();
+                            string strVer = eachupdate.GetDetectVersion();
                             string strVers = String.Empty == strVer ? "none" : strVer;
-                            strVers = strVers + "," + upd1.Package.Version;
+                            strVers = strVers + "," + eachupdate.Package.Version;
                             // Some return codes count as a user cancel and are reported as
                             // "canceled" rather than as a failure.
-                            if (MatchCancelCondition(iRet, upd1))
+                            if (MatchCancelCondition(iRet, eachupdate))
                             {
                                 MetricCollection.InstallUpdate(MetricCollection.LaunchMode, tid,
                                     tuname, tSeverityType, "canceled",
-                                    upd1.RepositoryType.ToString(),strVers, tempUsername, String.Empty,"");
+                                    eachupdate.RepositoryType.ToString(),strVers, tempUsername, String.Empty,"");
                             }
                             else
                             {
@@ -859,13 +858,13 @@ namespace Tvsu.Engine.Process
                                 {
                                     MetricCollection.InstallUpdate(MetricCollection.LaunchMode, tid,
                                         tuname, tSeverityType, "failure(rc=" + iRet.ToString() + ")",
-                                        upd1.RepositoryType.ToString(), strVers, tempUsername, "false",InstallResultAdditionalInfo);
+                                        eachupdate.RepositoryType.ToString(), strVers, tempUsername, "false",InstallResultAdditionalInfo);
                                 }
                                 else
                                 {
                                     MetricCollection.InstallUpdate(MetricCollection.LaunchMode, tid,
                                     tuname, tSeverityType, "failure(rc=" + iRet.ToString() + ")",
-                                    upd1.RepositoryType.ToString(), strVers, tempUsername, "true",InstallResultAdditionalInfo);
+                                    eachupdate.RepositoryType.ToString(), strVers, tempUsername, "true",InstallResultAdditionalInfo);
                                 }
 
                                 EnvironmentManager.Instance.IsInstallerExecuted = false;
@@ -876,11 +875,11 @@ namespace Tvsu.Engine.Process
                         // Removes the continue-after-reboot entry written before a reboot package,
                         // because that install failed.
                         CleanRegistry();
-                        database.ChangeStatus(upd1, UpdateStatus.INSTALL_FAILED);
-                        database.ChangeInstallDate(upd1);
-                        this.updatetasklistdatabase.ChangeUpdateTaskStatus(upd1.Package.Id, UpdateTaskStatus.installfailed);
-                        uhm.SaveUpdateHistory(upd1, "InstallFailed", "");
-                        logger.Logger.Log(TvtLogLevel.DEBUG, string.Format("Update {0} installation failed", upd1.Title));
+                        database.ChangeStatus(eachupdate, UpdateStatus.INSTALL_FAILED);
+                        database.ChangeInstallDate(eachupdate);
+                        this.updatetasklistdatabase.ChangeUpdateTaskStatus(eachupdate.Package.Id, UpdateTaskStatus.installfailed);
+                        uhm.SaveUpdateHistory(eachupdate, "InstallFailed", "");
+                        logger.Logger.Log(TvtLogLevel.DEBUG, string.Format("Update {0} installation failed", eachupdate.Title));
 
                         if (EnvironmentManager.BEServiceMode)
                         {
@@ -1048,7 +1047,7 @@ namespace Tvsu.Engine.Process
                     }
 
                 }
-                catch (Exception e1)
+                catch (Exception)
                 {
                 }
             }
