@@ -59,9 +59,8 @@ namespace Tvsu.ETW
             System.Int32 iLen = param.Length + 1;
             EventDataDescriptor* pdat = (EventDataDescriptor*)pd;
 
-            IntPtr pValue = new IntPtr();
             // Two bytes per UTF-16 char, e.g. "abc" needs 4 chars and 8 bytes.
-            pValue = Marshal.AllocHGlobal(iLen * 2);
+            IntPtr pValue = Marshal.AllocHGlobal(iLen * 2);
 
             char[] charValues = new char[iLen];
             param.CopyTo(0, charValues, 0, param.Length);
@@ -72,7 +71,7 @@ namespace Tvsu.ETW
             pdat->DataPointer = (UInt64)(Int64)pValue;
             pdat->Size = (UInt32)(iLen * 2);
 
-            int rc = EtwNativeMethods.EventWrite(evtRegHandle.UnsafeValue, ref TransferEvent, (uint)1, (IntPtr)pd);
+            int rc = EtwNativeMethods.EventWrite(evtRegHandle.UnsafeValue, ref TransferEvent, 1, (IntPtr)pd);
             // Freed only after EventWrite returns, because ETW copies the payload during the call.
             Marshal.FreeHGlobal(pValue);
             return rc;

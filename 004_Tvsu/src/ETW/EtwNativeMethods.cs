@@ -26,14 +26,14 @@ namespace Tvsu.ETW
         /// </summary>
         internal static int GetHRForLastWin32Error()
         {
-            int num = Marshal.GetLastWin32Error();
-            if ((num & 0x80000000L) == 0x80000000L)
+            int error = Marshal.GetLastWin32Error();
+            if ((error & 0x80000000L) == 0x80000000L)
             {
-                return num;
+                return error;
             }
             // Wraps a plain Win32 code in the FACILITY_WIN32 failure form, e.g. error 5 becomes
             // 0x80070005.
-            return (num & 0xffff | -2147024896);
+            return (error & 0xffff | -2147024896);
         }
     }
 }

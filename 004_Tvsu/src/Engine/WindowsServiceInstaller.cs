@@ -124,7 +124,7 @@ namespace Tvsu.Engine
         /// </summary>
         public static int ExecuteCommand(Tvt.XmlPackageProcessor.SeverityType severitytype, String directory, String command, String arguments)
         {
-            if((SeverityType.Offer == severitytype))
+            if(SeverityType.Offer == severitytype)
             {
                 return CommonExecutor(directory, command, arguments, InstallationType.Offer);
             }
@@ -136,7 +136,7 @@ namespace Tvsu.Engine
 
         public static int ExecuteCommand(Tvt.XmlPackageProcessor.SeverityType severitytype, String directory, String command, String arguments, RebootType reboot)
         {
-            if ((SeverityType.Offer == severitytype))
+            if (SeverityType.Offer == severitytype)
             {
                 return CommonExecutor(directory, command, arguments, InstallationType.Offer, false, reboot);
             }

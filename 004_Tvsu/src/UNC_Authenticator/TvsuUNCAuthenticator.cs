@@ -185,17 +185,17 @@ namespace Tvsu.UNC_Authenticator
 		{
             // The value -1111 is returned if the command throws, so callers cannot tell it apart
             // from a real exit code only if the command itself returns -1111.
-            Int32 temp = -1111;
+            Int32 exitCode = -1111;
 			try 
 			{
-                temp = WindowsServiceInstaller.ExecuteCommand(EnvironmentManager.InstallDirectory, cmd, args);
+                exitCode = WindowsServiceInstaller.ExecuteCommand(EnvironmentManager.InstallDirectory, cmd, args);
 			}
             catch (Exception) 
 			{				
 				;
 			}
 
-            return temp;
+            return exitCode;
 		}
 	}
 }

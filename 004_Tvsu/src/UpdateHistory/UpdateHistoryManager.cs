@@ -39,7 +39,7 @@ namespace Tvsu.UpdateHistory
                 }
 
                 // status for wmi will be consumed by CIM
-                UpdateHistory hisToSave = new UpdateHistory 
+                UpdateHistory historyToSave = new UpdateHistory 
                 { 
                     Id = update.Id, 
                     Title = update.Title, 
@@ -64,9 +64,9 @@ namespace Tvsu.UpdateHistory
 
                     // Insert comes first. If it returns false, which is taken to mean the row
                     // already exists, the row is updated instead.
-                    if (databaseInitialized && dataBase != null && !dataBase.Insert(hisToSave))
+                    if (databaseInitialized && dataBase != null && !dataBase.Insert(historyToSave))
                     {
-                        dataBase.Update(hisToSave);
+                        dataBase.Update(historyToSave);
                     }
                 }
             }
@@ -156,7 +156,7 @@ namespace Tvsu.UpdateHistory
 
         private void ExportUpdateHistoryToTxt()
         {
-            DataTable dataTable = new DataTable(); 
+            DataTable dataTable;
             
             lock (thisLock)
             {
