@@ -10,10 +10,10 @@ root="$(dirname "$here")"
 mkdir -p "$1"
 dir="$(cd "$1" && pwd)/"
 out=bin/Debug/net48
-cp "$root/003_ConfigScheduledTask/$out"/*.exe "$root/003_ConfigScheduledTask/$out"/*.dll \
-   "$root/003_ConfigScheduledTask/$out"/*.xml "$here/tvsuShim/$out/tvsuShim.exe" "$dir"
-cp "$root/004_Tvsu/$out"/*.exe "$root/004_Tvsu/$out"/*.dll "$root/004_Tvsu/$out"/*.config \
-   "$root/004_Tvsu/$out"/*.so "$root/004_Tvsu/$out"/*.ps1 "$dir"
+cp "$root/ConfigScheduledTask/$out"/*.exe "$root/ConfigScheduledTask/$out"/*.dll \
+   "$root/ConfigScheduledTask/$out"/*.xml "$here/tvsuShim/$out/tvsuShim.exe" "$dir"
+cp "$root/Tvsu/$out"/*.exe "$root/Tvsu/$out"/*.dll "$root/Tvsu/$out"/*.config \
+   "$root/Tvsu/$out"/*.so "$root/Tvsu/$out"/*.ps1 "$dir"
 for tool in IA.exe tpisysidsu.exe ApsChk64.exe ApsChk86.exe EnumCD.exe; do cp -L "$here/bin/$tool" "$dir"; done
 repository="${2:-$here/repository}"
 product='HKLM\SOFTWARE\Evritra\System Update'

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.Support
 {
     /// <summary>
-    /// The 004 tests run in this process and share its global state (registry, program data
+    /// The Tvsu tests run in this process and share its global state (registry, program data
     /// folder, singletons), so they run one after another in this collection, after the fixture
     /// has pointed that state at temporary folders.
     /// </summary>
