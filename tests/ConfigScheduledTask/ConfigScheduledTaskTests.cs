@@ -31,12 +31,12 @@ namespace Tests.ConfigScheduledTask
 
         private string TaskFile(string name)
         {
-            return box.Path2("store", "TVT_" + name + ".xml");
+            return box.PathIn("store", "TVT_" + name + ".xml");
         }
 
         private string State(string name)
         {
-            return File.ReadAllText(box.Path2("store", "TVT_" + name + ".state")).Trim();
+            return File.ReadAllText(box.PathIn("store", "TVT_" + name + ".state")).Trim();
         }
 
         private XmlNode Select(string name, string xpath)
@@ -77,7 +77,7 @@ namespace Tests.ConfigScheduledTask
             Config("DELETE");
             Config("CREATE", Time);
             Config("UPDATE", Time, "5", "1");
-            Assert.Empty(Directory.GetFiles(box.Path2("store"), "*.xml"));
+            Assert.Empty(Directory.GetFiles(box.PathIn("store"), "*.xml"));
         }
 
         [Fact]
@@ -144,7 +144,7 @@ namespace Tests.ConfigScheduledTask
             Config("CREATELOGINTASK");
             File.Copy(TaskFile("TVSUUpdateTask"), TaskFile("TVSUUpdateTask_Weekly"));
             Config("DELETE");
-            Assert.Empty(Directory.GetFiles(box.Path2("store")));
+            Assert.Empty(Directory.GetFiles(box.PathIn("store")));
         }
 
         [Fact]

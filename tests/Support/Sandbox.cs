@@ -29,7 +29,7 @@ namespace Tests.Support
 
         public string InstallDir { get { return Path.Combine(Dir, "install") + "/"; } }
 
-        public string Path2(params string[] parts)
+        public string PathIn(params string[] parts)
         {
             return Path.Combine(new[] { Dir }.Concat(parts).ToArray());
         }
@@ -70,7 +70,7 @@ namespace Tests.Support
         /// <summary>Signs a file with a test certificate that this sandbox's Mono trusts.</summary>
         public void SignTrusted(string file)
         {
-            string cer = Path2("test.cer"), pvk = Path2("test.pvk"), spc = Path2("test.spc");
+            string cer = PathIn("test.cer"), pvk = PathIn("test.pvk"), spc = PathIn("test.spc");
             Check(Run("makecert", "-r", "-n", "CN=Tvsu Test Signer", "-sv", pvk, cer));
             Check(Run("cert2spc", cer, spc));
             Check(Run("signcode", "-spc", spc, "-v", pvk, file));
@@ -119,7 +119,7 @@ namespace Tests.Support
         /// <summary>Compiles C# source into an assembly in the sandbox (exe or library by its name).</summary>
         public string Compile(string name, string source)
         {
-            string cs = Path2(name + ".cs"), output = Path2(name);
+            string cs = PathIn(name + ".cs"), output = PathIn(name);
             File.WriteAllText(cs, source);
             Check(Run("mcs", "-target:" + (name.EndsWith(".dll") ? "library" : "exe"), "-out:" + output, cs));
             return output;

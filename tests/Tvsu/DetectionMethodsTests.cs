@@ -25,13 +25,13 @@ namespace Tests.Tvsu
         public DetectionMethodsTests()
         {
             Sandbox.StubsOnPath();
-            stamped = box.Path2("stamped.txt");
+            stamped = box.PathIn("stamped.txt");
             File.WriteAllText(stamped, "x");
             File.SetLastWriteTimeUtc(stamped, new DateTime(2020, 6, 15, 23, 30, 0, DateTimeKind.Utc));
             signedTool = Tool(true);
             box.Compile("ver.dll", "[assembly: System.Reflection.AssemblyFileVersion(\"5.1.1.100\")] class V {}");
-            File.WriteAllText(box.Path2("devices"), "SMBIOS 1 0x10\nOPTICAL DVD-RAM HL-DT-ST DVDRAM GU90N\n");
-            System.Environment.SetEnvironmentVariable("DEVICES_FILE", box.Path2("devices"));
+            File.WriteAllText(box.PathIn("devices"), "SMBIOS 1 0x10\nOPTICAL DVD-RAM HL-DT-ST DVDRAM GU90N\n");
+            System.Environment.SetEnvironmentVariable("DEVICES_FILE", box.PathIn("devices"));
         }
 
         public void Dispose()
@@ -62,9 +62,9 @@ namespace Tests.Tvsu
         {
             Assert.True(M.evalExternalDetection(signedTool + " 3", "0,3"));
             Assert.True(M.evalFileDate(stamped, "GT", new[] { "2020-6-15" }, new[] { 0 }));
-            Assert.True(M.evalFileVersionByVersion(box.Path2("ver.dll"), "5.1.1.100"));
-            Assert.True(M.evalFileVersionByLevel(box.Path2("ver.dll"), "5.1"));
-            Assert.True(M.evalFileExists(new[] { box.Path2("missing"), stamped }));
+            Assert.True(M.evalFileVersionByVersion(box.PathIn("ver.dll"), "5.1.1.100"));
+            Assert.True(M.evalFileVersionByLevel(box.PathIn("ver.dll"), "5.1"));
+            Assert.True(M.evalFileExists(new[] { box.PathIn("missing"), stamped }));
             GUR2.CandidateUpdates = new[] { new Update(new Package { Name = "Driver", Version = "1.2.0.0" }) };
             Assert.True(M.evalCoreqByVersion("driver", "1.2"));
             Assert.True(M.evalFreeSpace("GT", "1MB"));
@@ -76,14 +76,14 @@ namespace Tests.Tvsu
         [Fact]
         public void FileVersion_VersionAndLevelTables()
         {
-            string dll = box.Path2("ver.dll");
+            string dll = box.PathIn("ver.dll");
             Assert.False(M.evalFileVersionByVersion(dll, "5.1.1"));
             Assert.True(M.evalFileVersionByVersion(dll, "05.01.1.100"));
             foreach (string level in new[] { "5", "05.1", "5.01", "5.1.1", "5.1.1.100" })
                 Assert.True(M.evalFileVersionByLevel(dll, level), level);
             foreach (string level in new[] { "5.1.100", "5.2.7", "6" })
                 Assert.False(M.evalFileVersionByLevel(dll, level), level);
-            Assert.False(M.evalFileVersionByLevel(box.Path2("missing.dll"), "5"));
+            Assert.False(M.evalFileVersionByLevel(box.PathIn("missing.dll"), "5"));
         }
 
         [Fact]
@@ -124,7 +124,7 @@ namespace Tests.Tvsu
         {
             Assert.False(M.evalIoctl(new[] { Device(DeviceType.SMAPI, 0, "0x1"), Device(DeviceType.WWAN, 0, "0x10") }));
             Assert.False(M.evalIoctl(new[] { Device(DeviceType.SMAPI, 0, "0x00000003") }));
-            File.AppendAllText(box.Path2("devices"), "SMAPI 0 0x00000003\n");
+            File.AppendAllText(box.PathIn("devices"), "SMAPI 0 0x00000003\n");
             Assert.True(M.evalIoctl(new[] { Device(DeviceType.SMAPI, 0, "0x00000003") }));
             Assert.True(M.evalOpticalDrive(new[] { "CD-ROM", "DVD-RAM" }, new string[0]));
             Assert.False(M.evalOpticalDrive(new[] { "BD-ROM", "unknown" }, null));
@@ -146,7 +146,7 @@ namespace Tests.Tvsu
 
         private Update Descriptor(string rules)
         {
-            string folder = box.Path2("pkg");
+            string folder = box.PathIn("pkg");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "pkg.xml"),
                 "<Package id=\"pkg\" name=\"tool\" version=\"1.0\"><Title>Tool</Title>" + rules + "</Package>");
@@ -159,7 +159,7 @@ namespace Tests.Tvsu
             Update update = Descriptor(
                 "<SystemCompatibility><System mtm=\"\" os=\"\"/></SystemCompatibility>" +
                 "<Dependencies><And><Memory operator=\"GT\" size=\"1MB\"/><Not><FileExists><File>%PACKAGEPATH%/absent</File></FileExists></Not>" +
-                "<Or><Coreq name=\"driver\" level=\"1\"/><FileVersion file=\"" + box.Path2("ver.dll") + "\" version=\"9\"/></Or>" +
+                "<Or><Coreq name=\"driver\" level=\"1\"/><FileVersion file=\"" + box.PathIn("ver.dll") + "\" version=\"9\"/></Or>" +
                 "<FileDate file=\"" + stamped + "\" operator=\"BT\" date=\"2020-6-1;2020-7-1\" timezone=\"0;0\"/>" +
                 "<Ioctl><Device type=\"SMBIOS\" index=\"1\" parameter=\"0x10\"/></Ioctl><OpticalDrive><Type>DVD-RAM</Type></OpticalDrive></And></Dependencies>" +
                 "<DetectInstall><FileExists><File>%PACKAGEPATH%/installed.flag</File></FileExists></DetectInstall>");

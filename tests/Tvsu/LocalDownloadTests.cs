@@ -20,7 +20,7 @@ namespace Tests.Tvsu
         public LocalDownloadTests()
         {
             new Random(7).NextBytes(content);
-            source = box.Path2("repo", "pkg", "a.bin");
+            source = box.PathIn("repo", "pkg", "a.bin");
             Directory.CreateDirectory(Path.GetDirectoryName(source));
             File.WriteAllBytes(source, content);
         }
@@ -32,7 +32,7 @@ namespace Tests.Tvsu
 
         private FileToDownloadBean Bean(string server)
         {
-            return new FileToDownloadBean { ServerPath = server, LocalPath = box.Path2("local", "a.bin"), CRC = CrcGenerator.Crc(source) };
+            return new FileToDownloadBean { ServerPath = server, LocalPath = box.PathIn("local", "a.bin"), CRC = CrcGenerator.Crc(source) };
         }
 
         private static LocalDownload Downloader()
@@ -82,7 +82,7 @@ namespace Tests.Tvsu
         [Fact]
         public void MissingFileEndsNotFoundAlready()
         {
-            FileDownloadInfo info = new FileDownloadInfo(Bean(box.Path2("repo", "pkg", "missing.bin")));
+            FileDownloadInfo info = new FileDownloadInfo(Bean(box.PathIn("repo", "pkg", "missing.bin")));
             Assert.ThrowsAny<Exception>(() => Downloader().StartDownload(info, null));
             Assert.Equal(FileDownloadStatus.NotFoundAlready, info.DlStatus);
         }
@@ -106,7 +106,7 @@ namespace Tests.Tvsu
             Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("UNC_ROOT"), "srv", "other"));
             FileToDownloadBean other = Bean(source);
             other.RepositoryLocation = @"\\srv\other";
-            other.LocalPath = box.Path2("other", "a.bin");
+            other.LocalPath = box.PathIn("other", "a.bin");
             FileDownloadInfo copied = new FileDownloadInfo(other);
             Downloader().StartDownload(copied, null);
             Assert.Equal(FileDownloadStatus.DownLoadFinished, copied.DlStatus);

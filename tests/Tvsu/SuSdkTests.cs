@@ -33,7 +33,7 @@ namespace Tests.Tvsu
                 if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
             }
             foreach (string mark in Directory.GetFiles(programData, "*.installed")) File.Delete(mark);
-            repo = box.Path2("repo");
+            repo = box.PathIn("repo");
             foreach (string file in Directory.GetFiles(Path.Combine(Sandbox.Root, "stubs", "repository"), "*", SearchOption.AllDirectories))
             {
                 string target = repo + file.Substring(Path.Combine(Sandbox.Root, "stubs", "repository").Length);
@@ -103,12 +103,12 @@ namespace Tests.Tvsu
             string[] lines = output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(3, lines.Length);
             Assert.Contains("Linux", lines[1]);
-            Assert.True(File.Exists(box.Path2("programdata", "Evritra", "SystemUpdate", "sessionSE", "Repository", "a_viewer", "readme.txt")));
+            Assert.True(File.Exists(box.PathIn("programdata", "Evritra", "SystemUpdate", "sessionSE", "Repository", "a_viewer", "readme.txt")));
 
             Assert.Equal(0, box.Run(Path.Combine(Sandbox.Root, "stubs", "bin", "reg.exe"), "add", "HKLM\\" + Preferences, "/v", "Disable", "/t", "REG_SZ", "/d", "YES", "/f"));
             Assert.Equal(0, box.Run(out output, "mono", box.InstallDir + "Tvsu.exe"));
             Assert.Equal("", output.Trim());
-            Assert.Contains("[WARNING] The application is disabled", File.ReadAllText(box.Path2("programdata", "Evritra", "SystemUpdate", "tvsu.log")));
+            Assert.Contains("[WARNING] The application is disabled", File.ReadAllText(box.PathIn("programdata", "Evritra", "SystemUpdate", "tvsu.log")));
         }
 
         [Fact]
@@ -242,7 +242,7 @@ namespace Tests.Tvsu
         public void CancelDuringTheInstall_FailsTheUpdatesLeft_BEServiceResultFileIsWritten()
         {
             AppendToInstaller("a_viewer", "sleep 1\n");
-            string result = box.Path2("result.xml");
+            string result = box.PathIn("result.xml");
             File.WriteAllText(result, "<DownloadAndInstall><InstallResult Progress=\"0\"><Package id=\"a_viewer\" result=\"\"/><Package id=\"b_driver\" result=\"\"/></InstallResult></DownloadAndInstall>");
             Tvt.XmlHelp.XmlHelp.StrXmlFileForEService = result;
             EnvironmentManager.BEServiceMode = true;
@@ -321,7 +321,7 @@ namespace Tests.Tvsu
         [Fact]
         public void T8_RestartStartsTheProgramAgainWithItsLastArguments()
         {
-            string program = box.Path2(Path.GetFileName(System.Windows.Forms.Application.ExecutablePath));
+            string program = box.PathIn(Path.GetFileName(System.Windows.Forms.Application.ExecutablePath));
             File.WriteAllText(program, "#!/bin/sh\necho \"$*\" > \"$0.args\"\n");
             Sandbox.MakeExecutable(program);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Product))

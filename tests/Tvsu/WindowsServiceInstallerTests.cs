@@ -26,7 +26,7 @@ namespace Tests.Tvsu
         /// <summary>A program that records its folder and arguments, then exits with the code.</summary>
         private string Program(string name, int code)
         {
-            string file = box.Path2(name);
+            string file = box.PathIn(name);
             File.WriteAllText(file, "#!/bin/sh\necho \"$(pwd) $*\" > \"$(dirname \"$0\")/" + name + ".out\"\nexit " + code + "\n");
             Sandbox.MakeExecutable(file);
             return file;
@@ -34,7 +34,7 @@ namespace Tests.Tvsu
 
         private string Output(string name)
         {
-            return File.ReadAllText(box.Path2(name + ".out")).Trim();
+            return File.ReadAllText(box.PathIn(name + ".out")).Trim();
         }
 
         [Fact]
@@ -55,7 +55,7 @@ namespace Tests.Tvsu
             Program("offer.sh", 5);
             Assert.Equal(5, WindowsServiceInstaller.ExecuteCommand(SeverityType.Offer, box.Dir, "offer.sh", null));
 
-            File.WriteAllText(box.Path2("drv.inf"), "[Devices]\n%Dev% = Install, PCI\\VEN_8086&DEV_1234\n");
+            File.WriteAllText(box.PathIn("drv.inf"), "[Devices]\n%Dev% = Install, PCI\\VEN_8086&DEV_1234\n");
             Assert.Equal(0, WindowsServiceInstaller.ExecuteInf(box.Dir, "drv.inf", "PCI\\VEN_8086&DEV_1234"));
             Assert.NotEqual(0, WindowsServiceInstaller.ExecuteInf(box.Dir, "drv.inf", "PCI\\VEN_1111"));
             Assert.NotEqual(0, WindowsServiceInstaller.ExecuteInfByCompatibleID(box.Dir, "none.inf", "PCI\\VEN_8086"));
