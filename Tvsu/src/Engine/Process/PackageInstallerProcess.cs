@@ -958,7 +958,7 @@ namespace Tvsu.Engine.Process
                 "-1","-10","10","11","1","2","4","1701","1702"
             };
             // Codes are compared as decimal strings, so negative values must include the sign.
-            bRet = listSpecialCancelRet.Contains(iRet.ToString()) ? true : bRet;
+            bRet = listSpecialCancelRet.Contains(iRet.ToString());
             if (listThirdPartyBIOSTypeExt.Contains(iRet.ToString()))
             {
                 if (upd.Package.Name.ToLower().StartsWith("bios_")
