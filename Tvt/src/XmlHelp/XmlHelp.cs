@@ -188,7 +188,7 @@ namespace Tvt.XmlHelp
             }
         }
 
-        private static void SetNodes(XmlDocument XmlDoc, XmlElement NewNodeName, Dictionary<string, string> SubNodes, Dictionary<string, Dictionary<string, string>> SubNodesAtt)
+        private static void SetNodes(XmlDocument XmlDoc, XmlElement NewNode, Dictionary<string, string> SubNodes, Dictionary<string, Dictionary<string, string>> SubNodesAtt)
         {
             try
             {
@@ -218,7 +218,7 @@ namespace Tvt.XmlHelp
                         xe.InnerText = "";
                     }
 
-                    NewNodeName.AppendChild(xe);
+                    NewNode.AppendChild(xe);
                 }
             }
             catch (Exception e)
